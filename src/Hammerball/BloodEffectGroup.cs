@@ -50,7 +50,7 @@ namespace Belvavio.Hammerball
             for (int i = 0; i < stackSize; ++i)
             {
                 freeList.Push(i);
-                ParticleSystem system = ParticleManager.LoadSystem(particleEffect, "Level");
+                ParticleSystem system = ParticleManager.LoadSystem_NEW(particleEffect, "Level");
                 systems.Add(system);
                 effectInstances.Add(factory.Construct(this, i, system));
             }

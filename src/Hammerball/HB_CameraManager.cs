@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Graphics.Particles;
 using Microsoft.Xna.Framework;
 
 namespace Belvavio.Hammerball

@@ -8,10 +8,8 @@ using Microsoft.Xna.Framework.Media;
 
 using Belvavio.Engine.Core;
 using Belvavio.Engine.Gui;
-using Belvavio.Engine.Rendering;
 using Belvavio.Engine.Graphics;
 using Belvavio.Engine.Physics;
-using Belvavio.Multiplayer;
 
 namespace Belvavio.Hammerball {
 	/// <summary>

@@ -15,7 +15,6 @@ using Belvavio.Engine.Graphics;
 using Belvavio.Engine.Physics;
 using Belvavio.Engine.Util;
 using Belvavio.Engine.Gui;
-using Belvavio.Engine.Lang;
 
 namespace Belvavio.Hammerball
 {
@@ -267,7 +266,7 @@ namespace Belvavio.Hammerball
                 HB_GameManager.Instance.MaceEntityArr[5].SetModel(maceModel);
 
                 HB_GameManager.Instance.PlayerThreeBlue.AttachObjectToBone(HB_GameManager.Instance.MaceEntityArr[2], "l_weapon_rotate");
-                HB_GameManager.Instance.PlayerThreeRed.AttachObjectToBone(HB_GameManager.Instance.MaceEntityArr[2], "l_weapon_rotate");
+                HB_GameManager.Instance.PlayerThreeRed.AttachObjectToBone(HB_GameManager.Instance.MaceEntityArr[5], "l_weapon_rotate");
 
                 HB_GameManager.Instance.PlayerThreeBlue.ChangeAnimation("idle", TrackMode.LOOP);
                 HB_GameManager.Instance.PlayerThreeRed.ChangeAnimation("idle", TrackMode.LOOP);

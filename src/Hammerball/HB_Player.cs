@@ -8,7 +8,6 @@ using Belvavio.Engine.Gui;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
-using Belvavio.Engine.Primitive;
 
 namespace Belvavio.Hammerball
 {

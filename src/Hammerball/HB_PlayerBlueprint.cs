@@ -294,8 +294,8 @@ namespace Belvavio.Hammerball
 		public int Helmet = -1;
 		public int Accessory = -1;
 		private List<Attachment> attachments;
-		public ControllerType ControllerType = ControllerType.PLAYERCPU;
-		public FightingStyleType FightingStyleType = FightingStyleType.ANY;
+		public ControllerType ControllerType = ControllerType.AI;
+		public FightingStyleType FightingStyleType = FightingStyleType.CUSTOM;
 
 		private string gamerTag = string.Empty;
 		private Sex gender;

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Input;
 using Belvavio.Engine.Core;
 using Belvavio.Engine.Graphics;
 using Belvavio.Hammerball;
-using Belvavio.Hammerball.Screens;
 
 
 namespace Belvavio.Hammerball

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Graphics.Particles;
 using System.IO;
 using Belvavio.Engine.Core;
 using Microsoft.Xna.Framework.Graphics;

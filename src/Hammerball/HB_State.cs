@@ -1,8 +1,6 @@
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Graphics.Particles;
 using Belvavio.Engine.Core;
 using Microsoft.Xna.Framework;
-using Belvavio.Engine.Graphics.Input;
 using Belvavio.Engine.Core;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -189,7 +189,7 @@ namespace Belvavio.Hammerball
                             if (Microsoft.Xna.Framework.Vector3.Distance(HB_GameManager.Instance.Ball.WorldPosition, player.WorldPosition) < 2 && Microsoft.Xna.Framework.Vector3.Distance(player.HomeGoal.WorldPosition, player.WorldPosition) < 5 && !HB_GameManager.Instance.Ball.IsCarried)
                             {
                                 double ploughChance = player.ActionRandomizer.NextDouble();
-                                if (ploughChance < 0.25 && HB_GameManager.Instance.Ball.LastEffect != TeamEnum.UNPAINTED && HB_GameManager.Instance.Ball.LastOwner.TeamAssociation != player.TeamAssociation)
+                                if (ploughChance < 0.25 && HB_GameManager.Instance.Ball.LastEffect != BallEffectEnum.NONE && HB_GameManager.Instance.Ball.LastOwner.TeamAssociation != player.TeamAssociation)
                                 {
                                     // The push fires only when the player stands on the side that
                                     // drives the ball away from their own goal. Blue must be at

@@ -191,7 +191,7 @@ namespace Belvavio.Hammerball
                                 // About a 25% chance per frame, and only after the ball has had an
                                 // effect applied and was last held by an opponent. LastOwner must
                                 // not be null here.
-                                if (P < 0.25 && HB_GameManager.Instance.Ball.LastEffect != HB_GameManager.BallOptions.None && HB_GameManager.Instance.Ball.LastOwner.TeamAssociation != H.TeamAssociation)
+                                if (P < 0.25 && HB_GameManager.Instance.Ball.LastEffect != BallEffectEnum.NONE && HB_GameManager.Instance.Ball.LastOwner.TeamAssociation != H.TeamAssociation)
                                 {
                                     // Blue pushes only when the ball is on its positive-X side,
                                     // red only when it is on the negative side, so each push sends

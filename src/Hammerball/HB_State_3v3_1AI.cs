@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Belvavio.Engine.Graphics;
 using Belvavio.Engine.Core;
 using Belvavio.Engine.Audio;
-using Belvavio.Engine.Input;
 using Belvavio.Engine.Physics;
 
 
@@ -194,7 +193,7 @@ namespace Belvavio.Hammerball
                                     !HB_GameManager.Instance.Ball.IsCarried)
                             {
                                 double pushNum = curPlayer.ActionRandomizer.NextDouble();
-                                if (pushNum < .25 && HB_GameManager.Instance.Ball.LastEffect != HB_Ball.LastHitEffect.Nothing &&
+                                if (pushNum < .25 && HB_GameManager.Instance.Ball.LastEffect != BallEffectEnum.NONE &&
                                     HB_GameManager.Instance.Ball.LastOwner.TeamAssociation != curPlayer.TeamAssociation)
                                 {
                                     // Blue pushes only from the lower X side and red only from the

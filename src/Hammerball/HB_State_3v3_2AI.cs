@@ -204,7 +204,7 @@ namespace Belvavio.Hammerball
 								if (influence < 0.25)
 								{
 									// chance to push
-									if (HB_GameManager.Instance.Ball.LastEffect != BallEffect.NULL)
+									if (HB_GameManager.Instance.Ball.LastEffect != BallEffectEnum.NONE)
 									{
 										if (HB_GameManager.Instance.Ball.LastOwner.TeamAssociation != player.TeamAssociation)
 										{

@@ -1,6 +1,4 @@
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Graphics.Particles;
-using Belvavio.Engine.Graphics.Input;
 using Belvavio.Engine.Core;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;

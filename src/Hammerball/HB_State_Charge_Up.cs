@@ -30,7 +30,7 @@ namespace Belvavio.Hammerball
         {
             // Checked before the new state is pushed by the caller, so this compares against the
             // state being left.
-            if (player.SmashCooldown <= 0 && player.FSM.CurrentState != HB_State_Charge_Up.Instance)
+            if (player.SmashCooldown <= 0 && player.FSM.PreviousState != HB_State_Charge_Up.Instance)
             {
                 if (HB_GameManager.Instance.Ball.Owner == player)
                 {

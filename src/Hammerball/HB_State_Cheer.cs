@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Belvavio.Engine.Core;
 using Belvavio.Engine.Gui;
-using Belvavio.Engine.Gui.Screens;
 using Belvavio.Engine.Graphics;
 
 namespace Belvavio.Hammerball

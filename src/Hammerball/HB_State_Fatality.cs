@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using Belvavio.Engine.Core;
 using Belvavio.Engine.Graphics;
 using Belvavio.Engine.Physics;
-using Belvavio.Engine.Script;
 
 #endregion
 

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Belvavio.Engine.Physics;
 using Belvavio.Engine.Core;
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Script;
 
 #endregion
 

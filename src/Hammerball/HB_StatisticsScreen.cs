@@ -11,9 +11,6 @@ using Microsoft.Xna.Framework.Media;
 using Belvavio.Engine.Audio;
 using Belvavio.Engine.Core;
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Input;
-using Belvavio.Engine.Effects;
-using Belvavio.Engine.Terrain;
 using Belvavio.Engine.Gui;
 #endregion
 

@@ -8,11 +8,8 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
 using Belvavio.Engine.Util;
 using Belvavio.Engine.Core;
-using Belvavio.Engine.Core.Menu;
 using Belvavio.Engine;
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Graphics.TweenEngine;
-using Belvavio.Engine.Particle;
 using Belvavio.Engine.Resource;
 
 namespace Belvavio.Hammerball

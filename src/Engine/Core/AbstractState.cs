@@ -1,7 +1,7 @@
 namespace Belvavio.Engine.Core
 {
     /// <summary>
-    /// Base of the state tree. Nothing in this class assigns parent, so Parent stays null. Name can
+    /// Base of the state tree. Parent is set by StateGroup.AddState and is null until then. Name can
     /// still be changed after construction.
     /// </summary>
     public abstract class AbstractState
@@ -29,6 +29,7 @@ namespace Belvavio.Engine.Core
         public AbstractState Parent
         {
             get { return parent; }
+            internal set { parent = value; }
         }
 
         protected AbstractState(string name)

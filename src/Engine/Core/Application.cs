@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Storage;
 using Belvavio.Engine.Util;
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Graphics.TweenEngine;
 using Belvavio.Engine.Resource;
 using Belvavio.Engine.Net;
 

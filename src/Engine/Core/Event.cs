@@ -16,10 +16,16 @@ namespace Belvavio.Engine.Core
     public abstract class Event
     {
         /// <summary>
-        /// Shared by every event type; must be set up through InitializeHeaderPool before the first
-        /// Event is built, or the constructor fails on a null pool.
+        /// Shared by every event type; the static constructor sets it up through
+        /// InitializeHeaderPool before the first Event is built.
         /// </summary>
         private static MemoryPool<EventHeader> headerPool;
+
+        static Event()
+        {
+            InitializeHeaderPool(256);
+        }
+
         protected EventHeader header;
         /// <summary>
         /// Gets or sets the event header.
@@ -92,7 +98,7 @@ namespace Belvavio.Engine.Core
         /// and xors in the character. "AB" gives (65 &lt;&lt; 1) ^ 66 = 194. Overflow wraps
         /// silently, since the project is not built checked.
         /// </summary>
-        private static int GetHashCode(string s)
+        internal static int GetHashCode(string s)
         {
             int hash = 0;
             for (int col = 0; col < s.Length; col++)

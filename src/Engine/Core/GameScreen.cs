@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Net;
 
 using Belvavio.Engine.Net;
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Input;
 
 namespace Belvavio.Engine.Core
 {

@@ -5,7 +5,6 @@ using System.IO;
 using Belvavio.Engine.Util;
 using Microsoft.Xna.Framework;
 
-using Belvavio.Engine.Math;
 
 namespace Belvavio.Engine.Graphics
 {

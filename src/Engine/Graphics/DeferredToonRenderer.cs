@@ -172,7 +172,7 @@ namespace Belvavio.Engine.Graphics
 
             // A unit sphere is loaded as the volume for point lights; DrawLight scales and moves
             // it for each light.
-            Model sphere = Model.DeSerialise("Content\\Models\\sphere.bin", ContentLoader.Instance, RenderWindow.GraphicsDevice, BufferUsage.None, "Tool");
+            Model sphere = Model.DeSerialise("Content/Models/sphere.bin", ContentLoader.Instance, RenderWindow.GraphicsDevice, BufferUsage.None, "Tool");
             sphereModel = sphere.CreateInstance(ContentLoader.Instance, RenderWindow.GraphicsDevice);
             sphereModel.ShaderInstances[0] = new Shader(pointLightEffect, new Material());
 

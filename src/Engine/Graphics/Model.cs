@@ -8,7 +8,6 @@ using System.Diagnostics;
 using Belvavio.Engine.Core;
 using Belvavio.Engine.Util;
 using System.IO;
-using Belvavio.Engine.Util.Logging;
 using Belvavio.Engine.Resource;
 
 namespace Belvavio.Engine.Graphics {

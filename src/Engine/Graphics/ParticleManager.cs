@@ -154,7 +154,7 @@ namespace Belvavio.Engine.Graphics
                     // The cached template's emitters are taken out of the scene manager. The
                     // template is kept only as a source for clones.
                     foreach(ParticleEmitter emitter in ps.Emitters)
-                        Belvavio.Engine.SceneObjects.SceneManager.Instance.UnRegisterSceneObject(emitter);
+                        SceneManager.Instance.UnRegisterSceneObject(emitter);
                 }
 
                 ps = ParticleManager.particleSystems[resource];
@@ -193,7 +193,7 @@ namespace Belvavio.Engine.Graphics
                 ps.AssetName = asset;
                 ParticleManager.particleSystems.Add(asset, ps);
                 foreach(ParticleEmitter emitter in ps.Emitters)
-                    Belvavio.Engine.SceneObjects.SceneManager.Instance.UnRegisterSceneObject(emitter);
+                    SceneManager.Instance.UnRegisterSceneObject(emitter);
             }
             ParticleSystem ps2 = ParticleManager.particleSystems[asset];
             return ps2.Clone();

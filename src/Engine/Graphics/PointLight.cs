@@ -36,12 +36,12 @@ namespace Belvavio.Engine.Graphics
             }
         }
 
-        public PointLight(String name, SceneObject parent) : base(name, parent, LightSource.LightType.Point)
+        public PointLight(String name, SceneObject parent) : base(name, parent, LightSource.LightType.POINT_LIGHT)
         {
         }
 
         public PointLight(SceneObject parent)
-            : base(parent, LightSource.LightType.Point)
+            : base(parent, LightSource.LightType.POINT_LIGHT)
         {
         }
 
@@ -55,7 +55,7 @@ namespace Belvavio.Engine.Graphics
             this.lightIntensity = source.lightIntensity;
         }
 
-        public PointLight() : base(LightType.Point)
+        public PointLight() : base(LightType.POINT_LIGHT)
         {
 
         }

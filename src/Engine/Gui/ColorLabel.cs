@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Input;
 using System.IO;
 using Belvavio.Engine.Core;
 using Belvavio.Engine.Graphics;
-using XNAParticleSystem;
 
 namespace Belvavio.Engine.Gui
 {

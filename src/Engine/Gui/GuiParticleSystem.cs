@@ -3,7 +3,6 @@ namespace Belvavio.Engine.Gui {
 
 	using Belvavio.Engine;
 	using Belvavio.Engine.Graphics;
-	using Belvavio.Engine.Framework;
 	
 	using Microsoft.Xna.Framework;
 	using Microsoft.Xna.Framework.Graphics;

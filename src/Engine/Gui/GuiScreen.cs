@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Utility;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.IO;
@@ -436,12 +435,12 @@ namespace Belvavio.Engine.Gui
         }
 
         /// <summary>
-        /// ACTIVATE moves focus and brings the panel's controller to the top of the stack.
+        /// FOCUS moves focus and brings the panel's controller to the top of the stack.
         /// NEW_CHILD hooks panels added after loading.
         /// </summary>
         public void HandlePanelEvent(GuiPanel p, GuiPanel.EventType type)
         {
-            if (type == GuiPanel.EventType.ACTIVATE)
+            if (type == GuiPanel.EventType.FOCUS)
             {
                 if (focusedPanel == p)
                 {

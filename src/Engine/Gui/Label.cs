@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.IO;
 using Belvavio.Engine.Graphics;
-using Belvavio.Engine.Input;
 
 namespace Belvavio.Engine.Gui {
     /// <summary>

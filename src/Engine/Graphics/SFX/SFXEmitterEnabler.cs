@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Belvavio.Engine.Utility;
 using System.IO;
 
 namespace Belvavio.Engine.Graphics.SFX

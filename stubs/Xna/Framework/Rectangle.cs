@@ -1,0 +1,19 @@
+// Stands in for XNA 3.1's Rectangle: a plain integer rectangle with public fields.
+namespace Microsoft.Xna.Framework
+{
+    public struct Rectangle
+    {
+        public int X;
+        public int Y;
+        public int Width;
+        public int Height;
+
+        public Rectangle(int x, int y, int width, int height)
+        {
+            X = x;
+            Y = y;
+            Width = width;
+            Height = height;
+        }
+    }
+}

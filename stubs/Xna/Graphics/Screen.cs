@@ -25,9 +25,10 @@ namespace Microsoft.Xna.Framework.Graphics
         // Labels draw piece by piece (one letter, or one coloured run, at a time); a draw in the same font
         // that starts where the previous one ended (one advance further, in any direction, as rotated text
         // does) is joined to it, so a word shows as one text.
-        internal static void Collect(SpriteFont font, string text, Vector2 position, Vector2 scale)
+        // Text that can't be seen (fully transparent, or drawn at zero scale) is not collected.
+        internal static void Collect(SpriteFont font, string text, Vector2 position, Vector2 scale, Color color)
         {
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(text) || color.A == 0 || scale.X == 0f || scale.Y == 0f)
                 return;
             lock (sync)
             {

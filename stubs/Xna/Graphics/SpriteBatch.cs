@@ -39,36 +39,36 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color)
         {
-            Screen.Collect(spriteFont, text, position, new Vector2(1f, 1f));
+            Screen.Collect(spriteFont, text, position, new Vector2(1f, 1f), color);
         }
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation,
             Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
         {
-            Screen.Collect(spriteFont, text, position, new Vector2(scale, scale));
+            Screen.Collect(spriteFont, text, position, new Vector2(scale, scale), color);
         }
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation,
             Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)
         {
-            Screen.Collect(spriteFont, text, position, scale);
+            Screen.Collect(spriteFont, text, position, scale, color);
         }
 
         public void DrawString(SpriteFont spriteFont, StringBuilder text, Vector2 position, Color color)
         {
-            Screen.Collect(spriteFont, text.ToString(), position, new Vector2(1f, 1f));
+            Screen.Collect(spriteFont, text.ToString(), position, new Vector2(1f, 1f), color);
         }
 
         public void DrawString(SpriteFont spriteFont, StringBuilder text, Vector2 position, Color color, float rotation,
             Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
         {
-            Screen.Collect(spriteFont, text.ToString(), position, new Vector2(scale, scale));
+            Screen.Collect(spriteFont, text.ToString(), position, new Vector2(scale, scale), color);
         }
 
         public void DrawString(SpriteFont spriteFont, StringBuilder text, Vector2 position, Color color, float rotation,
             Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)
         {
-            Screen.Collect(spriteFont, text.ToString(), position, scale);
+            Screen.Collect(spriteFont, text.ToString(), position, scale, color);
         }
     }
 }

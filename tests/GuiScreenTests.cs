@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("Game")]
     public class GuiScreenTests
     {
         static readonly object loadLock = new object();

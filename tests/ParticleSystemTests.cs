@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("Game")]
     public class ParticleSystemTests
     {
         // Model3DSystem, the one concrete system, with its pool and affector list opened up.

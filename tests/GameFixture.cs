@@ -14,12 +14,31 @@ namespace Tests
 {
     public sealed class GameFixture
     {
+        // Keeps what is printed, and the last screen line on its own.
+        private class Output : StringWriter
+        {
+            public string Screen = string.Empty;
+
+            public Output(StringBuilder text) : base(text)
+            {
+            }
+
+            public override void WriteLine(string line)
+            {
+                if (line.StartsWith("screen: "))
+                    Screen = line.Substring(8);
+                base.WriteLine(line);
+            }
+        }
+
         private readonly StringBuilder output = new StringBuilder();
+        private readonly Output writer;
         public readonly Hammerball Game = Hammerball.Instance;
 
         public GameFixture()
         {
-            Console.SetOut(TextWriter.Synchronized(new StringWriter(output)));
+            writer = new Output(output);
+            Console.SetOut(TextWriter.Synchronized(writer));
             InputScript.Start(new StringReader(string.Empty));
             Game.Start();
             // The loading screen builds the others on its own thread.
@@ -42,16 +61,10 @@ namespace Tests
             lock (output) { return output.ToString(mark, output.Length - mark); }
         }
 
-        // The last screen line printed since mark, without its "screen: ".
-        public string LastScreen(int mark)
+        // The last screen line printed, without its "screen: ".
+        public string Screen
         {
-            string[] lines = Printed(mark).Split('\n');
-            for (int i = lines.Length - 1; i >= 0; i--)
-            {
-                if (lines[i].StartsWith("screen: "))
-                    return lines[i].Substring(8).TrimEnd('\r');
-            }
-            return null;
+            get { return writer.Screen; }
         }
 
         public void Input(params string[] lines)
@@ -78,12 +91,31 @@ namespace Tests
             return false;
         }
 
+        // Back to the main menu from wherever the game is, the way a player gets there: a match is quit
+        // through its pause menu, the results and the upsell screen are left with B and Back.
+        public void ToMainMenu()
+        {
+            for (int i = 0; i < 10 && ScreenName != "MainMenuScreen"; i++)
+            {
+                if (ScreenName == "GamePlayScreen")
+                    Input("1 Start", "wait 30", "1 DPadDown", "wait 10", "1 DPadDown", "wait 10", "1 A");
+                else if (ScreenName == "StatisticsScreen")
+                    Input("1 B");
+                else if (ScreenName == "UpSellScreen")
+                    Input("1 Back");
+                else
+                    Input("1 Start");
+                string screen = ScreenName;
+                TickUntil(() => ScreenName != screen, 600);
+            }
+            Assert.Equal("MainMenuScreen", ScreenName);
+        }
+
         // Input, then steps until the screen line shows the text.
         public bool Shows(string text, int maxTicks, params string[] lines)
         {
-            int mark = Mark;
             Input(lines);
-            return TickUntil(() => (LastScreen(mark) ?? string.Empty).Contains(text), maxTicks);
+            return TickUntil(() => Screen.Contains(text), maxTicks);
         }
     }
 

@@ -371,6 +371,8 @@ namespace Belvavio.Hammerball
                     smashtimer = 0;
                 }
             }
+            else
+                smashtimer = 0;
             FSM.Update(DeltaTimeSeconds);
 
             //blood effect shit over here

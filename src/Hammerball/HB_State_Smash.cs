@@ -45,6 +45,8 @@ namespace Belvavio.Hammerball
                 {
                     player.ChangeAnimation("smash", Belvavio.Engine.Graphics.TrackMode.HOLD);
                     HB_AudioManager.Play("smash", player);
+                    if (player.ChargeSound)
+                        player.ChargeSound = false;
                    
                     // Smash runs before the cooldown is set; it reads SmashModifier, which Smash
                     // resets to 1.0 after a charged hit.

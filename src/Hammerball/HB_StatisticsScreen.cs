@@ -25,6 +25,7 @@ namespace Belvavio.Hammerball
     {
         private GuiScreen StatsGui;
         private GuiPanel statsPanel;
+        private bool StartRematch;
 
         private GamePadState currentStateOne;
         private GamePadState currentStateTwo;
@@ -411,6 +412,15 @@ namespace Belvavio.Hammerball
 
         public override void Update(GameTime gameTime)
         {
+            // The rematch starts on the update after Start, with input suspended as the loading
+            // screen does, so the same press does not pause the new match.
+            if (StartRematch)
+            {
+                StartRematch = false;
+                ScreenManager.SetActiveScreenByName("GamePlayScreen");
+                return;
+            }
+
             HB_GUI.Instance.Update(gameTime);
 
             float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
@@ -455,7 +465,8 @@ namespace Belvavio.Hammerball
                     }
                     else if (!Guide.IsTrialMode)
                     {
-                        ScreenManager.SetActiveScreenByName("GamePlayScreen");
+                        Application.SuspendAllInput = true;
+                        StartRematch = true;
                         HB_Rules.Instance.Rematch = true;
                     }
                 }

@@ -442,11 +442,13 @@ namespace Belvavio.Engine.Gui
         {
             if (type == GuiPanel.EventType.FOCUS)
             {
-                if (focusedPanel == p)
+                // Focusing the focused panel again only puts back its controller, if that was
+                // removed and added again meanwhile.
+                if (focusedPanel == p && (!controllers.ContainsKey(p) || controllerStack.Contains(controllers[p])))
                 {
                     return;
                 }
-                if (focusedPanel != null)
+                if (focusedPanel != null && focusedPanel != p)
                 {
                     focusedPanel.OnLostFocus();
                 }

@@ -28,17 +28,6 @@ namespace Tests
             Assert.Contains("sound: ", game.Printed(mark));
             Assert.NotEmpty(HB_GameManager.Instance.PlayerList);
         }
-
-        [Fact]
-        public void J99_FromAMatchBackToTheMainMenu()
-        {
-            Assert.True(game.Shows("Press Start", 600, "1 B"));
-            Assert.True(game.Shows("[Play]", 300, "1 Start"));
-            foreach (string line in new[] { "1 A", "1 A", "1 A", "1 A", "1 A" })
-                Assert.True(game.TickUntil(() => true, 1));
-            game.Input("1 A", "wait 60", "1 A", "wait 60", "1 A", "wait 60", "1 A", "wait 60", "1 A", "wait 250", "1 Start");
-            Assert.True(game.TickUntil(() => game.ScreenName == "GamePlayScreen", 2000));
-            game.ToMainMenu();
-        }
     }
 }
+

@@ -130,6 +130,7 @@ namespace Tests
                 MatchParkBall();
                 game.Input("1 stick 1 0", "wait 5", "1 stick 0 0");
                 game.Ticks(8);
+                me.Position = new Vector3(0f, 0f, -5f);
 
                 // The first smash marks the opponent in front, the second kills it.
                 int mark = game.Mark;
@@ -183,9 +184,9 @@ namespace Tests
                 HB_Player me = MatchDisarm();
                 game.Input("1 stick 1 0", "wait 5", "1 stick 0 0");
                 game.Ticks(8);
+                me.Position = new Vector3(0f, 0f, -5f);
 
                 // A without the ball tackles the carrier in front, who loses the ball.
-                MatchSendAway(me);
                 MatchPutInFront(me, foe);
                 MatchGiveBall(foe);
                 int mark = game.Mark;
@@ -394,9 +395,10 @@ namespace Tests
                     p.Position = new Vector3(x, 0f, z += 3f);
         }
 
-        // Two units ahead of the player, the way it last faced.
+        // Everyone else sent away, and the other two units ahead of the player, the way it last faced.
         private static void MatchPutInFront(HB_Player player, HB_Player other)
         {
+            MatchSendAway(player);
             other.Position = player.Position + player.LastKnownDirection * 2f;
         }
 

@@ -61,6 +61,16 @@ namespace Tests
             lock (output) { return output.ToString(mark, output.Length - mark); }
         }
 
+        // How often a text was printed since mark.
+        public int CountPrinted(int mark, string part)
+        {
+            string text = Printed(mark);
+            int count = 0;
+            for (int at = text.IndexOf(part); at >= 0; at = text.IndexOf(part, at + 1))
+                count++;
+            return count;
+        }
+
         // The last screen line printed, without its "screen: ".
         public string Screen
         {
@@ -109,6 +119,35 @@ namespace Tests
                 TickUntil(() => ScreenName != screen, 600);
             }
             Assert.Equal("MainMenuScreen", ScreenName);
+        }
+
+        // The main menu owned by pad 1, its first item focused.
+        public void ToMenus()
+        {
+            ToMainMenu();
+            Assert.True(Shows("Press Start", 600, "1 B"));
+            Assert.True(Shows("[Play]", 300, "1 Start"));
+        }
+
+        // The options remember their last item: this moves to the one asked for.
+        public void OptionsAt(string item)
+        {
+            Ticks(30);
+            for (int i = 0; i < 3 && !Screen.Contains("[" + item + "]"); i++)
+            {
+                Input("1 DPadDown");
+                Ticks(5);
+            }
+            Assert.Contains("How to play", Screen);
+            Assert.Contains("[" + item + "]", Screen);
+        }
+
+        // Back to the title from whichever menu a test stopped in (the B key goes back for any owner), so
+        // that a failure stays its own.
+        public void BackToTitle()
+        {
+            for (int i = 0; i < 6 && !Screen.Contains("Press Start"); i++)
+                Shows("Press Start", 90, "key B");
         }
 
         // Input, then steps until the screen line shows the text.

@@ -34,8 +34,9 @@ namespace Tests
             HB_Ball ball = HB_GameManager.Instance.Ball;
             Assert.True(game.TickUntil(() => !HB_Rules.Instance.StartCountDown, 400));
             Assert.False(HB_Rules.Instance.Pause);
-            game.Ticks(20);
-            Assert.True(ball.Position.Y > 1f && Math.Abs(ball.Position.X) < 0.1f);
+            // Checked at once, before a computer player can reach the ball.
+            game.Ticks(3);
+            Assert.True(ball.Position.Y > 0.5f && Math.Abs(ball.Position.X) < 0.1f);
             Assert.True(game.Shows("Blue | 0 | Red | 0 | 0 : 1", 120));
             game.ToMainMenu();
         }

@@ -39,14 +39,14 @@ namespace Tests
             finally
             {
                 InputScript.Reset();
-                MenusBackToTitle();
+                game.BackToTitle();
             }
         }
 
         [Fact]
         public void J03_QuitAsksFirstAndEscapeQuitsFromAnywhere()
         {
-            MenusOwnedByPadOne();
+            game.ToMenus();
             try
             {
                 Assert.True(game.Shows("[Quit]", 60, "wait 30", "1 DPadDown", "wait 5", "1 DPadDown"));
@@ -63,7 +63,7 @@ namespace Tests
 
                 // Escape in a sub-menu quits too.
                 Assert.True(game.Shows("How to play", 120, "wait 5", "1 DPadUp", "wait 5", "1 A"));
-                MenusOptionsAt("How to play");
+                game.OptionsAt("How to play");
                 Assert.True(game.Shows("1/3", 120, "wait 60", "1 A"));
                 game.Input("key Escape");
                 game.Ticks(2);
@@ -72,18 +72,18 @@ namespace Tests
             finally
             {
                 MenusClearExit();
-                MenusBackToTitle();
+                game.BackToTitle();
             }
         }
 
         [Fact]
         public void J04_OptionsHowToPlaySettingsAndCreditsWithTheSecretCode()
         {
-            MenusOwnedByPadOne();
+            game.ToMenus();
             try
             {
                 Assert.True(game.Shows("How to play", 120, "wait 30", "1 DPadDown", "wait 5", "1 A"));
-                MenusOptionsAt("How to play");
+                game.OptionsAt("How to play");
 
                 // How to play: A turns the three pages round.
                 Assert.True(game.Shows("1/3", 120, "wait 60", "1 A"));
@@ -123,7 +123,7 @@ namespace Tests
                 game.Input("wait 5", "1 rstick 0 0.8", "wait 5", "1 rstick 0 0", "wait 5", "1 rstick 1 0", "wait 5", "1 rstick 0 0",
                     "wait 5", "1 rstick -1 0", "wait 5", "1 rstick 0 0", "wait 5", "1 rstick 0 0.8", "wait 5", "1 rstick 0 0");
                 game.Ticks(45);
-                Assert.Equal(4, MenusCount(game.Printed(mark), "sound: splash"));
+                Assert.Equal(4, game.CountPrinted(mark, "sound: splash"));
                 Assert.Equal(5f, HB_Rules.Instance.HelmetSize);
 
                 Assert.True(game.Shows("Options | How to play | Settings | [Credits]", 120, "1 B"));
@@ -132,14 +132,14 @@ namespace Tests
             finally
             {
                 InputScript.Reset();
-                MenusBackToTitle();
+                game.BackToTitle();
             }
         }
 
         [Fact]
         public void J05_SetUpAMatchTrialValuesSidesForFourPadsAndTwoCharacters()
         {
-            MenusOwnedByPadOne();
+            game.ToMenus();
             game.Input("2 stick 0 0", "3 stick 0 0", "4 stick 0 0");
             try
             {
@@ -180,38 +180,12 @@ namespace Tests
             finally
             {
                 InputScript.Reset();
-                MenusBackToTitle();
+                game.BackToTitle();
             }
         }
 
-        // The main menu owned by pad 1, its first item focused.
-        private void MenusOwnedByPadOne()
-        {
-            game.ToMainMenu();
-            Assert.True(game.Shows("Press Start", 600, "1 B"));
-            Assert.True(game.Shows("[Play]", 300, "1 Start"));
-        }
 
-        // The options remember their last item: this moves to the one asked for.
-        private void MenusOptionsAt(string item)
-        {
-            game.Ticks(30);
-            for (int i = 0; i < 3 && !game.Screen.Contains("[" + item + "]"); i++)
-            {
-                game.Input("1 DPadDown");
-                game.Ticks(5);
-            }
-            Assert.Contains("How to play", game.Screen);
-            Assert.Contains("[" + item + "]", game.Screen);
-        }
 
-        // Back to the title from whichever menu a test stopped in (the B key goes back for any owner), so
-        // that the tests after it start where the lead's fixture expects, and a failure stays its own.
-        private void MenusBackToTitle()
-        {
-            for (int i = 0; i < 6 && !game.Screen.Contains("Press Start"); i++)
-                game.Shows("Press Start", 90, "key B");
-        }
 
         // Exit() only raises the stand-in's flag, and Escape leaves the engine's own exit flag up: both
         // are lowered so the one game goes on for the tests after this one.
@@ -232,14 +206,6 @@ namespace Tests
             string screen = game.Screen;
             int at = screen.IndexOf("Blue team | ");
             return at < 0 ? null : screen.Substring(at + 12).Split(' ')[0];
-        }
-
-        private static int MenusCount(string text, string part)
-        {
-            int count = 0;
-            for (int at = text.IndexOf(part); at >= 0; at = text.IndexOf(part, at + 1))
-                count++;
-            return count;
         }
     }
 }

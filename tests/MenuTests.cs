@@ -26,7 +26,7 @@ namespace Tests
         [Fact]
         public void SetupValuesStopAtTheirEndsAndTheTrialGreysOnlyWhatItRefuses()
         {
-            ToMenus();
+            game.ToMenus();
             try
             {
                 Assert.True(game.Shows("Game setup", 300, "wait 30", "1 A"));
@@ -40,14 +40,14 @@ namespace Tests
             }
             finally
             {
-                BackToTitle();
+                game.BackToTitle();
             }
         }
 
         [Fact]
         public void APaidGameTakesTheSetupAsChosenSeatsThreeASideAndOffersTwelveCharacters()
         {
-            ToMenus();
+            game.ToMenus();
             game.Input("2 stick 0 0", "3 stick 0 0", "4 stick 0 0");
             Guide.Paid = true;
             try
@@ -97,18 +97,18 @@ namespace Tests
                 InputScript.Reset();
                 HB_Rules.Instance.RoundMaxTime = 5 * 60;
                 HB_Rules.Instance.TeamSize = 0;
-                BackToTitle();
+                game.BackToTitle();
             }
         }
 
         [Fact]
         public void VolumeBarSetsEffectsAndCrowdFromNoneToFullLeavesTheMusicAndStopsWithBack()
         {
-            ToMenus();
+            game.ToMenus();
             try
             {
                 Assert.True(game.Shows("How to play", 120, "wait 30", "1 DPadDown", "wait 5", "1 A"));
-                OptionsAt("Settings");
+                game.OptionsAt("Settings");
                 Assert.True(game.Shows("[Volume", 120, "wait 60", "1 A"));
                 game.Input("1 stick -1 0", "wait 200", "1 stick 0 0");
                 game.Ticks(202);
@@ -132,25 +132,25 @@ namespace Tests
             finally
             {
                 InputScript.Reset();
-                BackToTitle();
+                game.BackToTitle();
             }
         }
 
         [Fact]
         public void SecretCodeTakesPadOneOnlyRestartsOnAWrongDirectionAndCountsAHeldStickOnce()
         {
-            ToMenus();
+            game.ToMenus();
             SetEasterCounter(0);
             HB_Rules.Instance.HelmetSize = 1f;
             try
             {
                 Assert.True(game.Shows("How to play", 120, "wait 30", "1 DPadDown", "wait 5", "1 A"));
-                OptionsAt("Credits");
+                game.OptionsAt("Credits");
                 Assert.True(game.Shows("Credits (B: back)", 120, "wait 60", "1 A"));
                 int mark = game.Mark;
                 game.Input("wait 5", "2 rstick 0 0.8", "wait 5", "2 rstick 0 0");
                 game.Ticks(12);
-                Assert.Equal(0, Count(game.Printed(mark), "sound: splash"));
+                Assert.Equal(0, game.CountPrinted(mark, "sound: splash"));
 
                 // Up, then left where right was due: the code starts again, and up counts as its first step.
                 // Right held counts once. (Up is 0.8: past 0.9 it would also step the engine's debug throttle.)
@@ -158,7 +158,7 @@ namespace Tests
                     "wait 5", "1 rstick 1 0", "wait 5", "1 rstick 0 0", "wait 5", "1 rstick 0 0.8", "wait 5", "1 rstick 0 0",
                     "wait 5", "1 rstick 1 0", "wait 30", "1 rstick 0 0", "wait 5", "1 rstick -1 0", "wait 5", "1 rstick 0 0");
                 game.Ticks(90);
-                Assert.Equal(4, Count(game.Printed(mark), "sound: splash"));
+                Assert.Equal(4, game.CountPrinted(mark, "sound: splash"));
                 Assert.Equal(1f, HB_Rules.Instance.HelmetSize);
                 game.Input("1 rstick 0 0.8", "wait 5", "1 rstick 0 0");
                 game.Ticks(7);
@@ -169,38 +169,12 @@ namespace Tests
                 InputScript.Reset();
                 SetEasterCounter(0);
                 HB_Rules.Instance.HelmetSize = 1f;
-                BackToTitle();
+                game.BackToTitle();
             }
         }
 
-        // The main menu owned by pad 1, its first item focused.
-        private void ToMenus()
-        {
-            game.ToMainMenu();
-            Assert.True(game.Shows("Press Start", 600, "1 B"));
-            Assert.True(game.Shows("[Play]", 300, "1 Start"));
-        }
 
-        // The options remember their last item: this moves to the one asked for.
-        private void OptionsAt(string item)
-        {
-            game.Ticks(30);
-            for (int i = 0; i < 3 && !game.Screen.Contains("[" + item + "]"); i++)
-            {
-                game.Input("1 DPadDown");
-                game.Ticks(5);
-            }
-            Assert.Contains("How to play", game.Screen);
-            Assert.Contains("[" + item + "]", game.Screen);
-        }
 
-        // Back to the title from whichever menu a test stopped in (the B key goes back for any owner), so
-        // that a failure stays its own.
-        private void BackToTitle()
-        {
-            for (int i = 0; i < 6 && !game.Screen.Contains("Press Start"); i++)
-                game.Shows("Press Start", 90, "key B");
-        }
 
         // The code's progress is kept for the whole run: each test that enters it starts it afresh.
         private static void SetEasterCounter(int value)
@@ -220,14 +194,6 @@ namespace Tests
             string screen = game.Screen;
             int at = screen.IndexOf(team + " team | ");
             return at < 0 ? null : screen.Substring(at + team.Length + 8).Split(' ')[0];
-        }
-
-        private static int Count(string text, string part)
-        {
-            int count = 0;
-            for (int at = text.IndexOf(part); at >= 0; at = text.IndexOf(part, at + 1))
-                count++;
-            return count;
         }
     }
 }

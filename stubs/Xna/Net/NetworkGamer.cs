@@ -1,6 +1,5 @@
 // Stands in for XNA 3.1's network gamers and machines. No session ever exists, so none is made by the
-// game; a local gamer's SendData to another local gamer queues the packet for its ReceiveData, and
-// anything sent elsewhere is dropped, as there is no network behind it.
+// game; there is no network behind it: what is sent is dropped and nothing is received.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Microsoft.Xna.Framework.GamerServices;
@@ -67,8 +66,6 @@ namespace Microsoft.Xna.Framework.Net
 
     public class LocalNetworkGamer : NetworkGamer
     {
-        private readonly Queue<KeyValuePair<NetworkGamer, byte[]>> inbox = new Queue<KeyValuePair<NetworkGamer, byte[]>>();
-
         internal LocalNetworkGamer(string gamertag, NetworkMachine machine)
             : base(gamertag, machine)
         {
@@ -76,46 +73,22 @@ namespace Microsoft.Xna.Framework.Net
 
         public bool IsReady { get; set; }
 
+        // No network is behind the stand-in, so nothing ever arrives.
         public bool IsDataAvailable
         {
-            get
-            {
-                lock (this.inbox)
-                {
-                    return this.inbox.Count > 0;
-                }
-            }
+            get { return false; }
         }
 
-        // Fills the reader with the next queued packet; with none queued it is left empty and the
-        // sender is null.
         public int ReceiveData(PacketReader data, out NetworkGamer sender)
         {
-            KeyValuePair<NetworkGamer, byte[]> packet = new KeyValuePair<NetworkGamer, byte[]>(null, new byte[0]);
-            lock (this.inbox)
-            {
-                if (this.inbox.Count > 0)
-                {
-                    packet = this.inbox.Dequeue();
-                }
-            }
-            data.Fill(packet.Value);
-            sender = packet.Key;
-            return packet.Value.Length;
+            sender = null;
+            return 0;
         }
 
-        // As in XNA, the writer is emptied once its packet is sent.
+        // As in XNA, the writer is emptied once its packet is sent; the packet goes nowhere.
         public void SendData(PacketWriter data, SendDataOptions options, NetworkGamer recipient)
         {
-            byte[] packet = data.TakeData();
-            LocalNetworkGamer local = recipient as LocalNetworkGamer;
-            if (local != null)
-            {
-                lock (local.inbox)
-                {
-                    local.inbox.Enqueue(new KeyValuePair<NetworkGamer, byte[]>(this, packet));
-                }
-            }
+            data.BaseStream.SetLength(0);
         }
     }
 }

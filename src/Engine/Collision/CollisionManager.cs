@@ -14,8 +14,8 @@ namespace Belvavio.Engine.Collision
 	public class CollisionManager
 	{
 		/// <summary>
-		/// Update takes a pool slot for each positive hit and never checks this bound, so more hits
-		/// than this in one update run past the end of the pool.
+		/// Update takes a pool slot for each positive hit; hits beyond this bound in one update get
+		/// a newly allocated pair instead.
 		/// </summary>
 		private const int MAX_COLLISION_PAIRS = 256;
 
@@ -227,7 +227,7 @@ namespace Belvavio.Engine.Collision
 									{ // Collision positive, process
 										// The same pair object goes to both entities, so either
 										// one sees the other via First or Second.
-										CollisionPair newCollision = collisionPool[collisionAllocator];
+										CollisionPair newCollision = collisionAllocator < collisionPool.Length ? collisionPool[collisionAllocator] : new CollisionPair();
 										collisionAllocator++;
 										newCollision.FirstObject = c1.Entity;
 										newCollision.SecondObject = c2.Entity;

@@ -116,9 +116,10 @@ namespace Belvavio.Engine.Collision {
 
 		public static Ellipse DeSerilise(BinaryReader br) {
 			// Rotation is read after construction, so the focal points are built with an identity
-			// rotation; call CalculateFocalPoints to apply the loaded one.
+			// rotation; CalculateFocalPoints is called again to apply the loaded one.
 			Ellipse e = new Ellipse(br.ReadSingle(), br.ReadSingle(), VectorReader.Read3(br));
 			QuaternionReader.Read(br, ref e.Rotation);
+			e.CalculateFocalPoints();
 			return e;
 		}
 

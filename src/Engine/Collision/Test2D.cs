@@ -97,7 +97,7 @@ namespace Belvavio.Engine.Collision
             Vector3 RayFPa = new Vector3(circleCenter.X - ellipse.FocusPoint1.X, circleCenter.Y - ellipse.FocusPoint1.Y, circleCenter.Z - ellipse.FocusPoint1.Z);
             Vector3 RayFPb = new Vector3(circleCenter.X - ellipse.FocusPoint2.X, circleCenter.Y - ellipse.FocusPoint2.Y, circleCenter.Z - ellipse.FocusPoint2.Z);
 
-            Vector3 RayAvg = new Vector3(RayFPa.X + RayFPb.X * 0.5f, RayFPa.Y + RayFPb.Y * 0.5f, RayFPa.Z + RayFPb.Z * 0.5f);
+            Vector3 RayAvg = new Vector3((RayFPa.X + RayFPb.X) * 0.5f, (RayFPa.Y + RayFPb.Y) * 0.5f, (RayFPa.Z + RayFPb.Z) * 0.5f);
 
             RayAvg.Normalize();
 
@@ -129,9 +129,9 @@ namespace Belvavio.Engine.Collision
             Vector3 RayFPa = new Vector3(circleCenter.X - ellipse.FocusPoint1.X, circleCenter.Y - ellipse.FocusPoint1.Y, circleCenter.Z - ellipse.FocusPoint1.Z);
             Vector3 RayFPb = new Vector3(circleCenter.X - ellipse.FocusPoint2.X, circleCenter.Y - ellipse.FocusPoint2.Y, circleCenter.Z - ellipse.FocusPoint2.Z);
 
-            result.X = RayFPa.X + RayFPb.X * 0.5f;
-            result.Y = RayFPa.Y + RayFPb.Y * 0.5f;
-            result.Z = RayFPa.Z + RayFPb.Z * 0.5f;
+            result.X = (RayFPa.X + RayFPb.X) * 0.5f;
+            result.Y = (RayFPa.Y + RayFPb.Y) * 0.5f;
+            result.Z = (RayFPa.Z + RayFPb.Z) * 0.5f;
             // When the combined vector is shorter than 0.1, UnitZ is used instead of normalizing a
             // near-zero vector.
             if (result.LengthSquared() > 0.01f)
@@ -166,9 +166,9 @@ namespace Belvavio.Engine.Collision
             Vector3 RayFPa = new Vector3(circleCenter.X - ellipse.FocusPoint1.X, circleCenter.Y - ellipse.FocusPoint1.Y, circleCenter.Z - ellipse.FocusPoint1.Z);
             Vector3 RayFPb = new Vector3(circleCenter.X - ellipse.FocusPoint2.X, circleCenter.Y - ellipse.FocusPoint2.Y, circleCenter.Z - ellipse.FocusPoint2.Z);
 
-            result.X = RayFPa.X + RayFPb.X * 0.5f;
-            result.Y = RayFPa.Y + RayFPb.Y * 0.5f;
-            result.Z = RayFPa.Z + RayFPb.Z * 0.5f;
+            result.X = (RayFPa.X + RayFPb.X) * 0.5f;
+            result.Y = (RayFPa.Y + RayFPb.Y) * 0.5f;
+            result.Z = (RayFPa.Z + RayFPb.Z) * 0.5f;
             result.Normalize();
 
             //Apply the radius to circleCenter to obtain the point projection of the circle
@@ -327,7 +327,7 @@ namespace Belvavio.Engine.Collision
         public static bool LineEllipseIntersect(Vector2 lineDir, Vector2 linePos, Vector2 ellipsePos, float eRadiusX, float eRadiusY)
         {
             //Make sure the ellipse is not behind the ray's direction
-            Vector2 aim = linePos + lineDir;
+            Vector2 aim = lineDir;
             Vector2 dif = ellipsePos - linePos;
             float dot = Vector2.Dot(aim, dif);
             if (dot < 0) return false;
@@ -338,9 +338,8 @@ namespace Belvavio.Engine.Collision
             float k = ellipsePos.Y;
 
             float m = 0;
-            // float.Epsilon is far smaller than the 0.0001 used by the other overloads, so m can
-            // become very large here.
-            if ((float)Math.Abs(lineDir.X) < float.Epsilon) lineDir.X = float.Epsilon;
+            // A near-vertical line gets a tiny X, as in the other overloads, so m stays finite.
+            if ((float)Math.Abs(lineDir.X) < 0.0001f) lineDir.X = 0.0001f;
             m = lineDir.Y / lineDir.X;
             float t = linePos.Y - m * linePos.X;
 

@@ -76,7 +76,7 @@ namespace Belvavio.Engine.Core {
                 int index = 0;
                 lock (events) { 
                     for(int i = 0; i < events.Count; i++)
-                        if(newEvent.Header.TimeOfCreation + newEvent.Header.Delay > events[i].Header.TimeOfCreation + events[i].Header.Delay)
+                        if(newEvent.Header.TimeOfCreation + newEvent.Header.Delay >= events[i].Header.TimeOfCreation + events[i].Header.Delay)
                             index++;
                     if(index == events.Count)
                         events.Add(newEvent);

@@ -73,8 +73,8 @@ namespace Belvavio.Engine.Core
                             // With flashDelayTime 2 and lightTime 2, on is 4. At time 3 the factor
                             // is 0.5, and at time 5 it is 0.5 again on the way down. After time 6
                             // the cycle restarts.
-                            if (time < on) f = (time - flashDelayTime) / flashDelayTime;     // f = 0 - 1
-                            else f = 1 - (time - on) / flashDelayTime;                       
+                            if (time < on) f = (time - flashDelayTime) / lightTime;     // f = 0 - 1
+                            else f = 1 - (time - on) / lightTime;                       
                         }
                         else
                         {

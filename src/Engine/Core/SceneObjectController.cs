@@ -42,7 +42,7 @@ namespace Belvavio.Engine.Core
 			string classname = br.ReadString();
 			Assembly assembly = Assembly.GetExecutingAssembly();
 			Type type = assembly.GetType(classname);
-			SceneObjectController ret = (SceneObjectController)System.Activator.CreateInstance(type);
+			SceneObjectController ret = (SceneObjectController)System.Activator.CreateInstance(type, true);
 			ret.DoDeSerialise(br);
 			return ret;
 		}
@@ -61,7 +61,7 @@ namespace Belvavio.Engine.Core
 			string classname = br.ReadString();
 			Assembly assembly = Assembly.GetExecutingAssembly();
 			Type type = assembly.GetType(classname);
-			SceneObjectController ret = (SceneObjectController)System.Activator.CreateInstance(type);
+			SceneObjectController ret = (SceneObjectController)System.Activator.CreateInstance(type, true);
 			ret.DoDeSerialise(br);
 			return ret;
 		}

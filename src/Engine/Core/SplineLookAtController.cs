@@ -46,8 +46,9 @@ namespace Belvavio.Engine.Core
                 // restart it.
                 if (lookAt != value)
                 {
-                    oldLookAt = lookAt;
+                    oldLookAt = Vector3.Lerp(oldLookAt, lookAt, MathHelper.Clamp(time * lerpLookAtTime, 0, 1));
                     lookAt = value;
+                    time = 0;
                 }
             }
         }

@@ -80,7 +80,23 @@ namespace Belvavio.Engine.Core
 
 		public override float GetTime()
 		{
-			return path.Length / velocitySpline.Length;
+			if (velocitySpline == null)
+			{
+				return path.Length / velocity;
+			}
+			return GetScaledTime();
+		}
+
+		private float GetScaledTime()
+		{
+			const int samples = 100;
+			float inverseScaleSum = 0f;
+			for (int i = 0; i < samples; i++)
+			{
+				float s = (i + 0.5f) / samples;
+				inverseScaleSum += 1f / Math.Abs(velocitySpline.InterpolateByArcLength(s).Z);
+			}
+			return path.Length / velocity * inverseScaleSum / samples;
 		}
 
 		public override string ToString()
@@ -99,9 +115,8 @@ namespace Belvavio.Engine.Core
 
 		protected override void DoDeSerialise(BinaryReader br)
 		{
-			// The cast means only a RotationSpline path can be read back; any other path type
-			// throws here.
-			path = (RotationSpline)Spline.DeSerialise(br);
+			// Any path type written by DoSerialise can be read back here.
+			path = Spline.DeSerialise(br);
 			velocitySpline = Spline.DeSerialise(br);
 			velocity = br.ReadSingle();
 			faceSpline = br.ReadBoolean();

@@ -122,7 +122,7 @@ namespace Belvavio.Engine.Graphics
             Forward = Vector3.Normalize(orientation.Forward);
             Right = Vector3.Normalize(orientation.Right);
             // Transform the forward vector by the rotation matrix
-            Forward = Vector3.Transform(Forward, orientation);
+            Forward = Vector3.Transform(Vector3.Forward, orientation);
             // Build view matrix;
             View = Matrix.Invert(WorldTransform);
             // View comes first because XNA uses row vectors, so points are taken through View and

@@ -82,12 +82,15 @@ namespace Belvavio.Engine.Graphics
             // Every resource group gets its own ContentManager, so a group can be unloaded without
             // touching the others.
             ContentManager output = null;
-            if (!this.contentManagers.TryGetValue(resourceGroup, out output))
+            lock (this.contentManagers)
             {
-                // All groups share one root directory and one service provider. Only their
-                // lifetime differs.
-                output = new ContentManager(this.serviceProvider, this.rootDirectory);
-                this.contentManagers.Add(resourceGroup, output);
+                if (!this.contentManagers.TryGetValue(resourceGroup, out output))
+                {
+                    // All groups share one root directory and one service provider. Only their
+                    // lifetime differs.
+                    output = new ContentManager(this.serviceProvider, this.rootDirectory);
+                    this.contentManagers.Add(resourceGroup, output);
+                }
             }
 
             return output;

@@ -216,7 +216,8 @@ namespace Belvavio.Engine.Graphics
             depth.Dispose();
             lightRT.Dispose();
             shadow.Dispose();
-            originalDepthBuffer.Dispose();
+            if (originalDepthBuffer != renderDevice.DepthStencilBuffer)
+                originalDepthBuffer.Dispose();
             texture = null;
             normal = null;
             depth = null;

@@ -38,8 +38,9 @@ namespace Belvavio.Engine.Graphics
 
             Vector3 look = lookat.WorldPosition - bonePos;
             // Flattening to Y = 0 keeps the head turning only left and right; a target straight
-            // above or below leaves a zero vector and Normalize then gives NaN.
+            // above or below leaves a zero vector, so the bone keeps its last rotation then.
             look.Y = 0.0f;
+            if (look.LengthSquared() == 0.0f) return;
             look.Normalize();
             // Z is flipped on both vectors so the dot product below compares them in the same
             // handedness as the look matrix.

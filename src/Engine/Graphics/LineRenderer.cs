@@ -76,8 +76,8 @@ namespace Belvavio.Engine.Graphics
         }
 
         /// <summary>
-        /// Points are baked into the current World transform here, yet End sets World again into
-        /// the shader matrix, so a non-identity World is applied twice to queued lines.
+        /// Points are baked into the current World transform here, so End applies only the
+        /// camera's view-projection to queued lines.
         /// </summary>
         public void DrawLine(VertexPositionColor vertex1, VertexPositionColor vertex2)
         {
@@ -268,7 +268,7 @@ namespace Belvavio.Engine.Graphics
                 RenderWindow.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
                 RenderWindow.GraphicsDevice.RenderState.CullMode = CullMode.None;
                 // Uses the camera active at flush time, not when the lines were queued.
-                this.paramWorldViewProjection.SetValue(this.world * SceneManager.Instance.ActiveCamera.ViewProjection);
+                this.paramWorldViewProjection.SetValue(SceneManager.Instance.ActiveCamera.ViewProjection);
                 this.effect.Begin();
                 foreach (EffectPass pass in this.effect.CurrentTechnique.Passes)
                 {

@@ -41,9 +41,10 @@ namespace Belvavio.Engine.Graphics {
             System.IO.FileStream fs = new FileStream(filename, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(fs);
 
-            // File order is: version, bone count and bones, meshes, shaders, collision boxes,
-            // centre; the loaders read in this same order.
+            // File order is: version, renderer, bone count and bones, meshes, shaders, collision
+            // boxes, centre; the loaders read in this same order.
             writer.Write(BinVersion.BIN_EXPORT_VERSION);
+            writer.Write(this.renderer ?? string.Empty);
 
             // With no root bone only a zero count is written, and the loader then skips bones and
             // the hierarchy.
@@ -151,8 +152,8 @@ namespace Belvavio.Engine.Graphics {
                 } else {
                     Model model = new Model();
                     model.assetName = Path.GetFileNameWithoutExtension(resource);
-                    // The loaders read a renderer string here, but Serialise writes none after the
-                    // version, so its output does not match them.
+                    // The loaders read a renderer string here, which Serialise writes after the
+                    // version.
                     model.renderer = reader.ReadString();
 
                     //BONES

@@ -309,9 +309,10 @@ namespace Belvavio.Engine.Graphics
         protected override void DeSerialise(BinaryReader br, string resourceGroup)
         {
             this.instanceMesh = Particle3DInstance.DeSerialise(br, BufferUsage.WriteOnly, resourceGroup);
-            // Sized from the particle array restored by the base class. Only the update buffer is
+            // Sized from the particle array restored by the base class. Both instance buffers are
             // reallocated here.
             this.instances = new Particle3DInstance.InstanceData[particles.Length];
+            this._instances = new Particle3DInstance.InstanceData[particles.Length];
             // Adopts the shader stored with the mesh, so it replaces whatever shader was passed at
             // construction.
             this.particleShader = instanceMesh.Shader;

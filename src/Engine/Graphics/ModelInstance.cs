@@ -744,10 +744,10 @@ namespace Belvavio.Engine.Graphics
                     }
                     else
                     {
-                        // The position is the offset added to the bone's position, without
-                        // rotating the offset by the bone, while the rotation is the bone's
+                        // The position is the offset rotated by the bone and added to the
+                        // bone's position, while the rotation is the bone's
                         // rotation times the offset's.
-                        obb.Obb.Center = obb.Offset.Translation + obb.Bone.Transform.Translation;
+                        obb.Obb.Center = Vector3.Transform(obb.Offset.Translation, obb.Bone.Transform);
                         Matrix bt = obb.Bone.Transform, ot = obb.Offset;
                         bt.M41 = 0f;
                         bt.M42 = 0f;

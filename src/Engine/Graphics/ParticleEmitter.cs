@@ -103,6 +103,7 @@ namespace Belvavio.Engine.Graphics
             inheritRotation = source.inheritRotation;
             inheritPosition = source.inheritPosition;
             faceCamera = source.faceCamera;
+            particleScale = source.particleScale;
             minSpawnCount = source.minSpawnCount;
             maxSpawnCount = source.maxSpawnCount;
 

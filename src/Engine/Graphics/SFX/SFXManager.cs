@@ -33,7 +33,7 @@ namespace Belvavio.Engine.Graphics.SFX
                     // Add throws if the key already exists. The ContainsKey check above guards
                     // this.
                     sfxLibrary.Add(sfxResource, sfx);
-                    return sfx;
+                    return sfx.Clone();
                 }
             }
         }

@@ -137,6 +137,7 @@ namespace Belvavio.Engine.Graphics
 
             // Unbinding slot 0 makes the sprite batch draw to the back buffer and lets the light
             // target be read as a texture.
+            RenderWindow.GraphicsDevice.SetRenderTarget(1, (RenderTarget2D)null);
             RenderWindow.GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
 
             RenderWindow.GraphicsDevice.RenderState.AlphaBlendEnable = true;

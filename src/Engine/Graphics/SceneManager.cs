@@ -40,7 +40,9 @@ namespace Belvavio.Engine.Graphics{
         /// </summary>
         public void RegisterSceneObject(SceneObject sceneObject){
             if(sceneObject is LightSource)
-                lights.Add((LightSource)sceneObject);
+                lock(lights){
+                    lights.Add((LightSource)sceneObject);
+                }
             lock(sceneObjects){
                 if(sceneObjects.ContainsKey(sceneObject.Name))
                     throw new Exception("b ajs");

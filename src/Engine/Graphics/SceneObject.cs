@@ -419,11 +419,13 @@ namespace Belvavio.Engine.Graphics
             this.WorldBoundingBox.Max.Z = this.scaledBoundingBox.Max.Z + this.WorldPosition.Z;
 
 			SceneObject child = null;
-			for (int i = 0; i < this.childObjects.Count; i++)
+			SceneObject[] children;
+			lock (childObjects) { children = childObjects.ToArray(); }
+			for (int i = 0; i < children.Length; i++)
 			{
-				// Only reading the child is locked; Count is read outside the lock, so the list
-				// must not shrink while Update runs.
-				lock (childObjects) { child = childObjects[i]; }
+				// Children are read from a copy taken under the lock, so the list may change
+				// while Update runs.
+				child = children[i];
 				child.Update();
 
 				this.WorldBoundingBox.Min.X = this.WorldBoundingBox.Min.X < child.WorldBoundingBox.Min.X ? this.WorldBoundingBox.Min.X : child.WorldBoundingBox.Min.X;
@@ -499,7 +501,8 @@ namespace Belvavio.Engine.Graphics
             Vector3 toObj = target.WorldPosition - this.WorldPosition;
             toObj.Y = 0;
             // A target straight above or below gives a zero vector after Y is cleared;
-            // FaceLocation checks for this, this method does not.
+            // as in FaceLocation, the rotation is then reset.
+            if (toObj.LengthSquared() < float.Epsilon) { this.Rotation = Quaternion.Identity; return; }
             toObj.Normalize();
             this.Rotation = SpecialMath.GetRotationTo(Vector3.UnitZ, toObj);
         }
@@ -519,9 +522,9 @@ namespace Belvavio.Engine.Graphics
         //Custom look at
         public void LookAt(Vector3 target, Vector3 upVector)
         {
-            // Skipped when the eye is on the target or parallel to up, where the look-at matrix is
-            // not defined.
-            if (Vector3.Cross(upVector, this.Position) == Vector3.Zero || this.Position == target) { return; }
+            // Skipped when the eye is on the target or the look direction is parallel to up, where
+            // the look-at matrix is not defined.
+            if (Vector3.Cross(upVector, target - this.Position) == Vector3.Zero || this.Position == target) { return; }
             Matrix view = Matrix.Identity;
             Matrix.CreateLookAt(ref this.Position, ref target, ref upVector, out view);
             // The view matrix maps world to camera space; inverting it gives the object's own

@@ -545,8 +545,10 @@ namespace Belvavio.Engine.Graphics
 						par.SetValue((Matrix)kvp.Value.Value);
 						break;
 					case Material.ParamType.TEXTURE2D:
-						Texture2D texture = content.LoadTexture((string)kvp.Value.Value, resourceGroup);
-						par.SetValue((Texture)texture);
+						if ((string)kvp.Value.Value != string.Empty) {
+							Texture2D texture = content.LoadTexture((string)kvp.Value.Value, resourceGroup);
+							par.SetValue((Texture)texture);
+						}
 						break;
 					case Material.ParamType.FLOAT_ARRAY:
 						float[] floatArray = (float[])kvp.Value.Value;

@@ -97,9 +97,9 @@ namespace Belvavio.Engine.Graphics
             // Velocity is a random deviation around the angle, using fixed axes when position is
             // inherited and the emitter's own axes otherwise.
             if (inheritPosition)
-                particle.Velocity = Engine.Physics.SpecialMath.RandomDeviant(ang, Vector3.UnitZ, Vector3.UnitY);
+                particle.Velocity = Engine.Physics.SpecialMath.RandomDeviant(angle, Vector3.UnitZ, Vector3.UnitY);
             else
-                particle.Velocity = Engine.Physics.SpecialMath.RandomDeviant(ang, WorldTransform.Forward, WorldTransform.Up);
+                particle.Velocity = Engine.Physics.SpecialMath.RandomDeviant(angle, WorldTransform.Forward, WorldTransform.Up);
 
             particle.Force.X = particle.Velocity.X;
             particle.Force.Y = particle.Velocity.Y;

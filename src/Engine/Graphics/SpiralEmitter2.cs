@@ -184,11 +184,11 @@ namespace Belvavio.Engine.Graphics
             offset += offsetSpeed * DeltaTimeSeconds;
             ang += angularSpeed * DeltaTimeSeconds;
 
-            // The angle and offset steps are last minus current, so they carry the opposite sign
-            // to the radius step.
-            offsetStep = lastOffset - offset;
+            // The angle, offset and radius steps are current minus last, so they all carry the
+            // same sign as their speeds.
+            offsetStep = offset - lastOffset;
             radiusStep = radius - lastRadius;
-            angStep = lastAng - ang;
+            angStep = ang - lastAng;
         }
 
         protected override void Serialise(BinaryWriter bw)

@@ -147,10 +147,10 @@ namespace Belvavio.Engine.Graphics
                 case TrackMode.HOLD:
                     if (KeyFrame >= keyFrames - 1)
                     {
-                        // In hold mode this stores how far past the final key the step went, as a
-                        // value zero or lower.
-                        NextKeyFrame = KeyFrame - keyFrames;
+                        // In hold mode the step stops at the final key, which is also the next
+                        // key.
                         KeyFrame = keyFrames - 1;
+                        NextKeyFrame = KeyFrame;
                     }
                     break;
             }

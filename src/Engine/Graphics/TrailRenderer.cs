@@ -81,8 +81,7 @@ namespace Belvavio.Engine.Graphics
         {
             /// <summary>
             /// Offsets follow the struct fields: Position is 12 bytes, Color 16, so Distort sits at
-            /// 28. Total 28 + 4 = 32 bytes, matching SizeInBytes (7 floats = 28) only if Distort is
-            /// excluded from the count.
+            /// 28. Total 28 + 4 = 32 bytes, matching SizeInBytes (8 floats = 32).
             /// </summary>
             public static readonly VertexElement[] VertexElements = new VertexElement[] 
             {
@@ -98,7 +97,7 @@ namespace Belvavio.Engine.Graphics
             public Vector4 Color;
             public float Distort;
 
-            public static int SizeInBytes { get { return (sizeof(float) * 7); } }
+            public static int SizeInBytes { get { return (sizeof(float) * 8); } }
         }
     }
 }

@@ -126,8 +126,8 @@ namespace Belvavio.Engine.Gui
 
 		private void InitializeStringDictionary()
 		{
-			// Fills only chars 0..254; drawing any other character throws KeyNotFoundException at
-			// the lookup in Render.
+			// Fills only chars 0..254; any other character is converted directly at the lookup
+			// in Render.
 			for (byte i = 0; i < 255; i++)
 			{
 				char converted = (char)i;
@@ -242,7 +242,8 @@ namespace Belvavio.Engine.Gui
 						
 						Color c = new Color(Vector3.Lerp(c1.ToVector3(), c2.ToVector3(), subDelta));
 
-						string currentLetter = charToString[character];
+						string currentLetter;
+						if (!charToString.TryGetValue(character, out currentLetter)) currentLetter = character.ToString();
 						
 						Vector2 characterLocation = Vector2.Transform(currentPixel, translationMatrix);
 

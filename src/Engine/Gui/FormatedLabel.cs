@@ -70,6 +70,8 @@ namespace Belvavio.Engine.Gui
                     for (int i = 0; i < l.Entries.Count; i++)
                     {
                         TextLine.TextEntry e = l.Entries[i];
+                        if (e.Text == null)
+                            e.Text = string.Empty;
                         Vector2 size = Font.MeasureString(e.Text);
                         lineSize.X += size.X;
                         lineSize.Y = Math.Max(lineSize.Y, size.Y);
@@ -259,7 +261,7 @@ namespace Belvavio.Engine.Gui
                         pos.X = (TextWidth - lines[l].Length) * 0.5f * scale.X;
                     else
                         pos.X = 0.0f;
-                    float best = 0.0f;
+                    float best = Font.LineSpacing * scale.Y;
                     for (int e = 0; e < lines[l].Entries.Count; e++)
                     {
                         string str = lines[l].Entries[e].Text;

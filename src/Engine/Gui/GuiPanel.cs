@@ -47,7 +47,7 @@ namespace Belvavio.Engine.Gui {
                     if (index < 0 || index >= collection.Count) {
                         return null;
                     }
-                    return collection[index];
+                    return collection.Values[index];
                 }
             }
 
@@ -595,6 +595,9 @@ namespace Belvavio.Engine.Gui {
             position = Vector2.Zero;
             origin = Vector2.Zero;
             children = new Dictionary<string, GuiPanel>();
+            if (parent != null) {
+                parent.AddChild(this, false);
+            }
         }
         /// <summary>
         /// Constructor

@@ -212,11 +212,10 @@ namespace Belvavio.Engine.Gui
                             break;
                     }
                 }
-                // When inverted, t runs from 1 downward with no wait for the delay, so t can go
-                // above 1 while time is still below delayTime.
+                // When inverted, t runs from 1 downward once time has passed delayTime.
                 if (invert)
                 {
-                    ApplyEffect(1 - (time - delayTime) / animationTime);
+                    if (time > delayTime) ApplyEffect(1 - (time - delayTime) / animationTime);
                 }
                 else
                 {

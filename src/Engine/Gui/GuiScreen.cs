@@ -121,12 +121,12 @@ namespace Belvavio.Engine.Gui
         public void Update(float dt)
         {
             // Every effect is applied each frame; the flag only records whether any of them
-            // reported a full-panel effect. The || keeps Apply running even after the flag is set,
-            // because Apply is on the left of the short circuit only on the first true.
+            // reported a full-panel effect. Apply is on the left of the ||, so it keeps running
+            // even after the flag is set.
             bool hasFullPanelEffect = false;
             foreach (GuiPanelEffect panelEffect in panelEffects)
             {
-                hasFullPanelEffect = hasFullPanelEffect || panelEffect.Apply(dt);
+                hasFullPanelEffect = panelEffect.Apply(dt) || hasFullPanelEffect;
             }
 
 	        // gather XBox input

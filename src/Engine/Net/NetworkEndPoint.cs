@@ -580,9 +580,6 @@ namespace Belvavio.Engine.Net
                 // Dont' use this my myself or else infinite loop
                 e.Execute(this);
             }
-
-            // Each instance needs to increment the id counter
-            e.Execute(this);
         }
 
         #endregion
@@ -832,7 +829,10 @@ namespace Belvavio.Engine.Net
         private void JoinFirstSession(AvailableNetworkSessionCollection collection)
         {
             // The first session in the collection is joined, and no ranking is applied.
-            this.JoinSession(collection[0]);
+            if (collection.Count > 0)
+            {
+                this.JoinSession(collection[0]);
+            }
         }
 
         /// <summary>

@@ -122,6 +122,12 @@ namespace Belvavio.Engine.Net
                                 firstGamer
                                 );
                         }
+                        else
+                        {
+                            // Nothing was sent, so drop the serialised bytes before the next machine.
+                            packetWriter.Close();
+                            packetWriter = new PacketWriter();
+                        }
                     }
                 }
             }

@@ -181,7 +181,7 @@ namespace Belvavio.Engine.Physics
             {
                 airFriction = velocity.Length() * dimensionLessConstant;
 
-                if (airFriction < thrusterMaxSpeed * 0.5)
+                if (velocity.Length() < thrusterMaxSpeed * 0.5)
                 {
                     airFriction = thrusterFriction;
                 }

@@ -239,9 +239,10 @@ namespace Belvavio.Engine.Physics {
 
         #region Shortest Angle
         public static float ShortestAngel(Vector3 v1, Vector3 v2) {
-            // A zero-length input divides by zero and yields NaN; rounding can also push cos just
-            // past 1, which also makes Acos return NaN.
+            // A zero-length input divides by zero and yields NaN; cos is clamped because rounding
+            // can push it just past 1, out of Acos range.
             float cos = Vector3.Dot(v1, v2) / (v1.Length() * v2.Length());
+            cos = MathHelper.Clamp(cos, -1.0f, 1.0f);
             return (float)Math.Acos((double)cos);
         }
 

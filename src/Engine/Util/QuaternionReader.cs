@@ -29,9 +29,16 @@ namespace Belvavio.Engine.Util
         /// <param name="result">The struct to return.</param>
         public static void Read(BinaryReader br, ref Quaternion result)
         {
-            // Expects all 16 bytes to arrive in one Read call. The loop below runs four times but
+            // Keeps reading until all 16 bytes have arrived. The loop below runs four times but
             // gives the same result each time.
-            br.Read(buffer, 0, 16);
+            int read = 0;
+            while (read < 16)
+            {
+                int n = br.Read(buffer, read, 16 - read);
+                if (n == 0)
+                    throw new EndOfStreamException();
+                read += n;
+            }
             for (int i = 0; i < 4; i++)
             {
                 f[0] = buffer[3];

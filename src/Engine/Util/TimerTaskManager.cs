@@ -89,7 +89,7 @@ namespace Belvavio.Engine.Util
             {
                 // Done tasks are collected rather than removed here because a LinkedList cannot
                 // change while it is enumerated.
-                foreach (TimerTask task in timerTaskList)
+                foreach (TimerTask task in new List<TimerTask>(timerTaskList))
                 {
                     task.Update(gameTime);
 

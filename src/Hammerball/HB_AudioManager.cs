@@ -192,6 +192,14 @@ namespace Belvavio.Hammerball
             {
                 return null;
             }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
             return newCue;
         }
 

@@ -147,11 +147,11 @@ namespace Belvavio.Hammerball
             Result = Vector3.Zero;
             Focus1ToCircle = new Vector3(CircleCenter.X - Elipse.FocusPoint1.X, CircleCenter.Y - Elipse.FocusPoint1.Y, CircleCenter.Z - Elipse.FocusPoint1.Z);
             Focus2ToCircle = new Vector3(CircleCenter.X - Elipse.FocusPoint2.X, CircleCenter.Y - Elipse.FocusPoint2.Y, CircleCenter.Z - Elipse.FocusPoint2.Z);
-            // Operator precedence makes this f1 + f2 * 0.5, not the midpoint (f1 + f2) * 0.5. The
+            // The midpoint (f1 + f2) * 0.5 is the offset from the ellipse centre to the circle. The
             // direction is only an approximate outward normal.
-            Result.X = Focus1ToCircle.X + Focus2ToCircle.X * 0.5f;
-            Result.Y = Focus1ToCircle.Y + Focus2ToCircle.Y * 0.5f;
-            Result.Z = Focus1ToCircle.Z + Focus2ToCircle.Z * 0.5f;
+            Result.X = (Focus1ToCircle.X + Focus2ToCircle.X) * 0.5f;
+            Result.Y = (Focus1ToCircle.Y + Focus2ToCircle.Y) * 0.5f;
+            Result.Z = (Focus1ToCircle.Z + Focus2ToCircle.Z) * 0.5f;
             // Below 0.01 squared length the direction is unstable to normalize, so a fixed axis is
             // used instead.
             if (Result.LengthSquared() > 0.01f)
@@ -315,7 +315,7 @@ namespace Belvavio.Hammerball
                         Ball.PickUp(Player1);
                         TemporaryBool = false;
                     }
-                    else if (Ball.LastEffect == BallEffectEnum.CHARGED_SHOT || Ball.LastEffect == BallEffectEnum.CHARGED_ALLEYOOP || Ball.LastEffect == BallEffectEnum.MIRROR_SHOT && Player1 != Ball.LastOwner)
+                    else if ((Ball.LastEffect == BallEffectEnum.CHARGED_SHOT || Ball.LastEffect == BallEffectEnum.CHARGED_ALLEYOOP || Ball.LastEffect == BallEffectEnum.MIRROR_SHOT) && Player1 != Ball.LastOwner)
                     {
                         // TemporaryBool blocks further kills until the ball is picked up normally
                         // again, so one charged ball kills at most one player.
@@ -405,12 +405,14 @@ namespace Belvavio.Hammerball
 
             #region World <-> Ball (Ball <=> Goals)
 
+            bool ballInAnyGoal = false;
             foreach (HB_Goal Goal in Goals)
             {
                 // A negative radius makes the test true only when the whole ball is inside the
                 // goal ellipse. A false result means the ball is contained.
                 BallInGoal = !HB_CircleEllipse(Ball.Position, -Ball.Radius, Goal.GoalElipse, out BallGoalDistance);
                 BallInGoal &= Ball.WorldPosition.Y < 2.5f;
+                ballInAnyGoal |= BallInGoal;
 
                 if (BallInGoal && Goal.Scoreable)  // Ball inside a scoreable goal scores, inside a non-scoreable goal it bounces off.
                 {
@@ -477,9 +479,11 @@ namespace Belvavio.Hammerball
                 else if (!BallInGoal)
                 {
                     Goal.BallPresent = false;
-                    BallGoalBounceBool = false;
                 }
             }
+
+            if (!ballInAnyGoal)
+                BallGoalBounceBool = false;
 
             #endregion
         }

@@ -489,7 +489,7 @@ namespace Belvavio.Hammerball
                 float lerpValue = Math.Min(accumulatedTime / crossFadeTime, 1.0f);
 
                 previousCategory.SetVolume(1.0f - lerpValue);
-                nextCategory.SetVolume(lerpValue);
+                nextCategory.SetVolume(previousState == currentState ? 1.0f : lerpValue);
             }
 
 

@@ -261,7 +261,7 @@ namespace Belvavio.Hammerball
             this.owner = owner;
             mySlot = defaultSlot;
 
-            if (itemBoneTable.ContainsKey(bind) && (bind.Asset != null))
+            if ((bind.Asset != null) && itemBoneTable.ContainsKey(bind))
                 bones = itemBoneTable[bind];
             else
             {
@@ -274,7 +274,7 @@ namespace Belvavio.Hammerball
                 bones[(int)HB_PlayerModel.BONE_ROOT] = "spine";
             }
 
-            if (itemInfoTable.ContainsKey(bind))
+            if ((bind.Asset != null) && itemInfoTable.ContainsKey(bind))
             {
                 Position = itemInfoTable[bind].Offset;
                 Rotation = itemInfoTable[bind].Rotation;

@@ -646,7 +646,7 @@ namespace Belvavio.Hammerball
         {
             get { return direction; }
             // Only AI players record a normalized LastKnownDirection.
-            set { direction = value; if (controllerType == ControllerType.AI) LastKnownDirection = Vector3.Normalize(value); }
+            set { direction = value; if (controllerType == ControllerType.AI && value != Vector3.Zero) LastKnownDirection = Vector3.Normalize(value); }
         }
         public void GetPlayersInRadius(float radius, bool TeamMatesOnly, ref List<HB_Player> buffer)
         {

@@ -392,7 +392,7 @@ public int Goals;
                 float zz2 = z2 * quaternion.Z;
 
                 // The stick Y is negated because pushing up means forward, which is −Z in XNA.
-                direction.X = (stickVector.X * (1 - zz2 - yy2) + (-stickVector.Y * (zz2 + wy2)));
+                direction.X = (stickVector.X * (1 - zz2 - yy2) + (-stickVector.Y * (xz2 + wy2)));
 
                 direction.Y = 0;
                 direction.Z = (stickVector.X * (xz2 - wy2)) + (-stickVector.Y * (1 - xx2 - yy2));

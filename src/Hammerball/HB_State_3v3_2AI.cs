@@ -72,13 +72,12 @@ namespace Belvavio.Hammerball
 			{
 				if (player.controllerType == ControllerType.AI && player.Dead == false)
 				{
-					// While either goal holds the ball, every AI player is sent to Idle.
+					// While either goal holds the ball, every AI player not in Aww or Cheer is sent to Idle.
 					if (HB_GameManager.Instance.GoalList[0].BallPresent || HB_GameManager.Instance.GoalList[1].BallPresent)
 					{
-						// The Aww/Cheer test joined by || is true for any state, so only the Idle
-						// test decides whether ChangeState is called.
+						// Players in Aww, Cheer or Idle keep their current state.
 						if ((player.FSM.CurrentState != HB_State_Aww.Instance
-							|| player.FSM.CurrentState != HB_State_Cheer.Instance)
+							&& player.FSM.CurrentState != HB_State_Cheer.Instance)
 							&& player.FSM.CurrentState != HB_State_Idle.Instance)
 						{
 							player.FSM.ChangeState(HB_State_Idle.Instance);

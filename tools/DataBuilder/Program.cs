@@ -122,9 +122,7 @@ namespace Belvavio.DataBuilder
         };
 
         /// <summary>
-        /// One mesh of one triangle-list part, positions only. Mesh.Serialise writes each vertex float
-        /// little-endian while Mesh.DeSerialise reads it big-endian, so the buffer is handed each float
-        /// with its bytes reversed (FloatConverter's pattern): the file then holds it as the reader reads.
+        /// One mesh of one triangle-list part, positions only.
         /// </summary>
         private static Mesh NewMesh(Vector3[] positions, int[] indices)
         {
@@ -132,9 +130,9 @@ namespace Belvavio.DataBuilder
             Vector3 min = positions[0], max = positions[0];
             for (int i = 0; i < positions.Length; i++)
             {
-                vertices[i * 3] = Swapped(positions[i].X);
-                vertices[i * 3 + 1] = Swapped(positions[i].Y);
-                vertices[i * 3 + 2] = Swapped(positions[i].Z);
+                vertices[i * 3] = positions[i].X;
+                vertices[i * 3 + 1] = positions[i].Y;
+                vertices[i * 3 + 2] = positions[i].Z;
                 min = new Vector3(Math.Min(min.X, positions[i].X), Math.Min(min.Y, positions[i].Y), Math.Min(min.Z, positions[i].Z));
                 max = new Vector3(Math.Max(max.X, positions[i].X), Math.Max(max.Y, positions[i].Y), Math.Max(max.Z, positions[i].Z));
             }
@@ -157,11 +155,6 @@ namespace Belvavio.DataBuilder
             part.CreateIndexBuffer(indices, null, BufferUsage.None);
             mesh.MeshParts = new List<MeshPart> { part };
             return mesh;
-        }
-
-        private static float Swapped(float f)
-        {
-            return BitConverter.Int32BitsToSingle(FloatConverter.FloatToInt(f));
         }
 
         private static Mesh Box(Vector3 min, Vector3 max)

@@ -123,7 +123,8 @@ namespace Belvavio.Engine.Graphics
             bw.Write(_vertexData.Length);
             for (int i = 0; i < _vertexData.Length; i++)
             {
-                bw.Write(_vertexData[i]);
+                // Stored big-endian, the byte order both DeSerialise overloads read.
+                bw.Write(FloatConverter.FloatToInt(_vertexData[i]));
             }
 
             bw.Write(meshParts.Count);
@@ -165,8 +166,8 @@ namespace Belvavio.Engine.Graphics
 
             for (int i = 0; i < vertexCount; i++)
             {
-                // Byte order is reversed within each group of four, so these floats are stored in
-                // the opposite byte order from what Serialise writes.
+                // Byte order is reversed within each group of four: these floats are stored
+                // big-endian, as Serialise writes them.
                 _quad[0] = _data[i * 4 + 3];
                 _quad[1] = _data[i * 4 + 2];
                 _quad[2] = _data[i * 4 + 1];

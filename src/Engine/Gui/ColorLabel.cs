@@ -215,7 +215,7 @@ namespace Belvavio.Engine.Gui
 							break;
 					}
 
-					float lineHeight = 0;
+					float lineHeight = Font.LineSpacing * scale.Y;
 
 					char[] characterArray = lines[line].ToCharArray();
 

@@ -174,11 +174,11 @@ namespace Belvavio.Engine.Graphics
             ang += angularSpeed * SceneObject.DeltaTimeSeconds;
 
 
-            // The angle and offset steps are last minus current, which is the opposite sign to the
-            // radius step.
-            offsetStep = lastOffset - offset;
+            // The angle, offset and radius steps are current minus last, so they all carry the
+            // same sign as their speeds.
+            offsetStep = offset - lastOffset;
             radiusStep = radius - lastRadius;
-            angStep = lastAng - ang;
+            angStep = ang - lastAng;
         }
 
         /// <summary>

@@ -547,7 +547,7 @@ namespace Belvavio.Engine.Graphics
             ourFacing.Y = -WorldTransform.M13;
             toTarget.Normalize();
             ourFacing.Normalize();
-            float result = toTarget.X * ourFacing.X + toTarget.Y * ourFacing.Y;
+            float result = MathHelper.Clamp(toTarget.X * ourFacing.X + toTarget.Y * ourFacing.Y, -1.0f, 1.0f);
             // Angle from the perpendicular: 0 means facing the target; the turn is limited to
             // maxAngle.
             float temp = (float)Math.Acos(result) - (float)Math.PI / 2;
@@ -571,7 +571,7 @@ namespace Belvavio.Engine.Graphics
             ourFacing.Y = -WorldTransform.M13;
             toTarget.Normalize();
             ourFacing.Normalize();
-            float result = toTarget.X * ourFacing.X + toTarget.Y * ourFacing.Y;
+            float result = MathHelper.Clamp(toTarget.X * ourFacing.X + toTarget.Y * ourFacing.Y, -1.0f, 1.0f);
             float temp = (float)Math.Acos(result) - (float)Math.PI / 2;
             // Returns false without turning when the target is more than maxTargetAngle away from
             // the facing direction.

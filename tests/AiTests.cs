@@ -129,6 +129,26 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void WhileAGoalHoldsTheBallACheeringComputerPlayerKeepsCheering()
+        {
+            HB_Player cheering = gm.PlayerOneBlue;
+            gm.BlueGoal.BallPresent = true;
+            try
+            {
+                foreach (HB_AI_State state in AllStates)
+                {
+                    cheering.FSM.ChangeState(HB_State_Cheer.Instance);
+                    state.Update(1f / 60f, gm.BlueList);
+                    Assert.Same(HB_State_Cheer.Instance, cheering.FSM.CurrentState);
+                }
+            }
+            finally
+            {
+                gm.BlueGoal.BallPresent = false;
+            }
+        }
+
         // A match started straight from the menu, as the pre-match screen starts it, with the given
         // number of pads (1, 2, ...) seated on the given side.
         private void MatchWith(int teamSize, TeamEnum side, int humans)

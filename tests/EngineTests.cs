@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
 using Belvavio.Engine.Collision;
 using Belvavio.Engine.Core;
+using Belvavio.Engine.Graphics;
 using Belvavio.Engine.Net;
 using Belvavio.Engine.Util;
 using Xunit;
@@ -98,6 +99,31 @@ namespace Tests
             Assert.Equal("ball.bin", copy.ModelName);
             Assert.Equal("Arena", copy.ParentName);
             Assert.Equal("Ball1", copy.InstanceName);
+        }
+
+        [Fact]
+        public void AChildLeavingItsParentInItsUpdateDoesNotSkipTheNextChild()
+        {
+            Node root = new Node(null);
+            new Node(root) { Leaves = true };
+            Node next = new Node(root);
+            root.Update();
+            Assert.Equal(1, next.Updates);
+        }
+
+        private class Node : SceneObject
+        {
+            public int Updates;
+            public bool Leaves;
+
+            public Node(SceneObject parent) : base(parent) { }
+
+            public override void Update()
+            {
+                Updates++;
+                if (Leaves) Detach();
+                base.Update();
+            }
         }
 
         private static GameTime Step(double seconds)

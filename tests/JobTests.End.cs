@@ -128,6 +128,12 @@ namespace Tests
             Assert.True(HB_AudioManager.GetCategoryByName("NEUTRAL").Volume < 0.1f);
             Assert.True(game.TickUntil(() => game.Printed(mark).Contains("sound: eject"), 300));
             Assert.True(game.TickUntil(() => HB_AudioManager.GetCategoryByName("NEUTRAL").Volume > 0.9f, 300));
+            // Pleased again while still pleased, the crowd stays loud.
+            HB_Crowd.PleaseCrowd();
+            game.Ticks(40);
+            HB_Crowd.PleaseCrowd();
+            game.Ticks(5);
+            Assert.True(HB_AudioManager.GetCategoryByName("HAPPY").Volume > 0.9f);
 
             // The computer players take the ball.
             Assert.True(game.TickUntil(() => game.Printed(start).Contains("sound: ball_gained"), 3000));

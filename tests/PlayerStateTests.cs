@@ -63,6 +63,27 @@ namespace Tests
         }
 
         [Fact]
+        public void TheStickRunsAlongTheGroundWhereTheCameraLooks()
+        {
+            Camera camera = SceneManager.Instance.ActiveCamera;
+            Quaternion rotation = camera.Rotation;
+            try
+            {
+                camera.Rotation = Quaternion.CreateFromAxisAngle(Vector3.UnitY, 0.5f) * Quaternion.CreateFromAxisAngle(Vector3.UnitX, -0.8f);
+                Vector3 ahead = Vector3.Transform(Vector3.Forward, camera.Rotation);
+                ahead.Y = 0f;
+                ahead.Normalize();
+                Vector3 run = HB_PlayerController.TransformStickDirection(new Vector2(0f, 1f));
+                Assert.Equal(ahead.X, run.X, 3);
+                Assert.Equal(ahead.Z, run.Z, 3);
+            }
+            finally
+            {
+                camera.Rotation = rotation;
+            }
+        }
+
+        [Fact]
         public void TackleInReachAndConeFellsTheOpponentAndLoosensItsBallButSparesTeammates()
         {
             HB_Player mate = HB_GameManager.Instance.PlayerTwoBlue;

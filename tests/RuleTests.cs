@@ -109,6 +109,10 @@ namespace Tests
             Assert.Equal(5f, ball.Velocity.X, 3);
             Assert.Equal(BallEffectEnum.NONE, ball.LastEffect);
             Assert.Contains("sound: bounce", game.Printed(mark));
+
+            // Still inside on the next frame: one bounce per entry, though the other goal is empty.
+            HB_Collision.Instance.HandleBallCollision(1f / 60f);
+            Assert.Equal(5f, ball.Velocity.X, 3);
         }
 
         [Fact]
@@ -251,12 +255,15 @@ namespace Tests
             Assert.True(ball.IsCarried);
             ball.Drop(false);
 
+            // The shooter stands by his own charged ball too: it spares him.
+            Place(blue, new Vector3(0f, 0f, -0.5f));
             Place(red, new Vector3(0f, 0f, 0.5f));
             int kills = ((HB_AIController)blue.SceneController).Kills;
             Throw(new Vector3(0.5f, 0.5f, 0f), new Vector3(-20f, 0f, 0f), blue, BallEffectEnum.CHARGED_SHOT);
             int mark = game.Mark;
             HB_Collision.Instance.HandleBallCollision(0f);
             Assert.Same(HB_State_Dead.Instance, red.FSM.CurrentState);
+            Assert.False(blue.Dead);
             Assert.False(red2.Dead);
             Assert.False(ball.IsCarried);
             Assert.True(ball.Velocity.X > 0f);
@@ -324,6 +331,10 @@ namespace Tests
             Assert.InRange(ball.Velocity.X, -1.01f, -0.99f);
             Assert.True(ball.Position.X < 19f);
             Assert.Contains("sound: bounce", game.Printed(mark));
+            // Off the middle of the wall, it comes back into the field too.
+            Throw(new Vector3(-11f, 0.28f, 12.5f), new Vector3(7f, 0f, 7f), red, BallEffectEnum.SHOOT);
+            HB_Collision.Instance.HandleBallCollision(0f);
+            Assert.True(Vector3.Dot(ball.Velocity, ball.Position) < 0f);
 
             mark = game.Mark;
             Throw(new Vector3(19.5f, 5f, 0f), new Vector3(10f, 0f, 0f), red, BallEffectEnum.SHOOT);
@@ -351,7 +362,13 @@ namespace Tests
             Place(blue2, new Vector3(0f, 0f, 0f));
             HB_Player third = gm.PlayerThreeBlue;
             Place(third, new Vector3(0.4f, 0f, 0f));
+            HB_Player redThree = gm.PlayerThreeRed;
+            Place(redThree, new Vector3(0f, 0f, 16f));
             HB_Collision.Instance.HandlePlayerCollision();
+
+            // Out past the middle of a long side, straight back in.
+            Assert.True(redThree.Position.Z < 15f);
+            Assert.InRange(redThree.Position.X, -0.1f, 0.1f);
 
             Assert.True(red.Position.X < 20f);
             Assert.Equal(25f, red2.Position.Z);

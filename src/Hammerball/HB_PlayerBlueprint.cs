@@ -6,6 +6,7 @@ using System.IO;
 using Microsoft.Xna.Framework.Graphics;
 using Belvavio.Engine.Graphics;
 using Belvavio.Engine.Util;
+using Belvavio.Engine.Resource;
 
 namespace Belvavio.Hammerball
 {

@@ -1,5 +1,5 @@
-// Tests for the engine classes of issue 6: stored floats, the worker thread, timers, oriented
-// boxes and network events read back from a packet.
+// Tests for the engine classes: stored floats, the worker thread, timers, oriented
+// boxes, network events read back from a packet and a scene object updating its children.
 using System;
 using System.IO;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Issue 8's loader, on the game the fixture loaded: the ball, goals and teams are the ones HB_Rules,
+// HB_GameManager's loader, on the game the fixture loaded: the ball, goals and teams are the ones HB_Rules,
 // HB_Collision and the AI states work on, and ChangeModels dresses each team in the character
 // picked in the menu.
 using System;

@@ -1,4 +1,4 @@
-// The GUI screens of master.dat (issue 10): each screen the game builds from it finds every panel its code
+// The GUI screens of master.dat: each screen the game builds from it finds every panel its code
 // looks up (HB_*Screen, HB_GUI, HB_Rules, HB_Ball, HB_Player), of the type the code casts it to, with the
 // select index, start state and SELECT effect the code relies on.
 using System;

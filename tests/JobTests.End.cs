@@ -1,4 +1,4 @@
-// Jobs 8 to 10: the computer players in each mode, the end of a match with its results, and the
+// J08 to J10: the computer players in each mode, the end of a match with its results, and the
 // sound, each from the main menu through setup to a match as a player goes, and back to the menu.
 // The full game's choices (team size, limits) are reached by a test answering paid for a while.
 using System;

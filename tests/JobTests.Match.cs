@@ -1,4 +1,4 @@
-// Jobs 6 and 7: the pre-match screen and the start of a match, then play itself, each from the main
+// J06 and J07: the pre-match screen and the start of a match, then play itself, each from the main
 // menu through setup to a match as a player goes (pad 1 alone, so it is seated on red in a trial 2v2),
 // and back to the main menu.
 using System;

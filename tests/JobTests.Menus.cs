@@ -1,4 +1,4 @@
-// Jobs 2 to 5: claiming the menus, quitting, the options and setting up a match, each from the main
+// J02 to J05: claiming the menus, quitting, the options and setting up a match, each from the main
 // menu as a player goes, and back to its title (with pad 1 alone connected).
 using System.Linq;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// ParticleSystem (issue 7): what Serialise writes holds the system's emitters and affectors; an emitter's
+// ParticleSystem: what Serialise writes holds the system's emitters and affectors; an emitter's
 // scheduled burst becomes particles through GenerateParticles, which Update ages and kills.
 using System;
 using System.IO;

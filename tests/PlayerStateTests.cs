@@ -1,5 +1,5 @@
 // The player states on the live game's own players (the demo match behind the main menu): tackle,
-// push and pull (issue 9), the charge that starts on entry (issue 11), the smash mark and the states
+// push and pull, the charge that starts on entry, the smash mark and the states
 // that refuse others. Each test stands the players it needs apart and puts everyone back after.
 using System;
 using System.Collections.Generic;

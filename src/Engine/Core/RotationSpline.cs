@@ -97,9 +97,9 @@ namespace Belvavio.Engine.Core {
 		/// Same segment split as Interpolate, but over plain parameter t, not arc length.
 		/// </summary>
 		public Quaternion InterpolateRotation(float t) {
-			float wisht = t * (float)(rotations.Count - 1);
-			int pfrom = (int)wisht;
-			t = (wisht - pfrom);
+			float scaledT = t * (float)(rotations.Count - 1);
+			int pfrom = (int)scaledT;
+			t = (scaledT - pfrom);
 
 			return InterpolateRotation(pfrom, t);
 		}

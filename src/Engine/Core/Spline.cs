@@ -92,25 +92,25 @@ namespace Belvavio.Engine.Core {
 			if (t == 1.0f) {return 1.0f;}
 
 			int middle = arcLengths.Length / 2;		// Guess for t-value
-			int left = arcLengths.Length - 1;
-			int right = 0;
+			int high = arcLengths.Length - 1;
+			int low = 0;
 
 			int interval;
 			while (true) {
-				interval = (left - right) / 2;
+				interval = (high - low) / 2;
 				if (arcLengths[middle] > t) {
 					if (interval == 0) {
-						middle = left;
+						middle = high;
 						break;
 					}
-					left = middle;
+					high = middle;
 					middle -= interval;
 				} else {
 					if (interval == 0) {
-						middle = left;
+						middle = high;
 						break;
 					}
-					right = middle;
+					low = middle;
 					middle += interval;
 				}
 			}
@@ -145,17 +145,17 @@ namespace Belvavio.Engine.Core {
 		public Vector3 Interpolate(float t) {
 			// Splits global t into a segment index and a local fraction; with 5 points, t = 0.6
 			// gives 2.4, so segment 2 at local t 0.4. t = 1 lands exactly on the last point.
-			float wisht = t * (float)(points.Count - 1);
-			int pfrom = (int)wisht;
-			t = (wisht - pfrom);
+			float scaledT = t * (float)(points.Count - 1);
+			int pfrom = (int)scaledT;
+			t = (scaledT - pfrom);
 
 			return Interpolate(pfrom, t);
 		}
 
 		public Vector3 Interpolate(float t, out Vector3 tangent) {
-			float wisht = t * (float)(points.Count - 1);
-			int pfrom = (int)wisht;
-			t = (wisht - pfrom);
+			float scaledT = t * (float)(points.Count - 1);
+			int pfrom = (int)scaledT;
+			t = (scaledT - pfrom);
 
 			return Interpolate(pfrom, t, out tangent);
 		}
@@ -286,11 +286,11 @@ namespace Belvavio.Engine.Core {
 		}
 
 		public static Spline DeSerialise(BinaryReader br) {
-			string assemblyQualifiedTypeName = br.ReadString();
+			string typeName = br.ReadString();
             var assm = Assembly.GetExecutingAssembly();
 			// The type is only looked up in the executing assembly, so subclasses in other
 			// assemblies come back null.
-			System.Type type = assm.GetType(assemblyQualifiedTypeName);
+			System.Type type = assm.GetType(typeName);
 			Spline spline = (Spline)System.Activator.CreateInstance(type);
 			spline.DoDeSerialise(br);
 			return spline;
@@ -306,9 +306,9 @@ namespace Belvavio.Engine.Core {
 
 			BinaryReader br = new BinaryReader(ms);
 
-			string assemblyQualifiedTypeName = br.ReadString();
+			string typeName = br.ReadString();
             var assm = Assembly.GetExecutingAssembly();
-            System.Type type = assm.GetType(assemblyQualifiedTypeName);
+            System.Type type = assm.GetType(typeName);
 			Spline spline = (Spline)System.Activator.CreateInstance(type);
 			spline.DoDeSerialise(br);
 			return spline;

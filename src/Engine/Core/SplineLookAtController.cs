@@ -97,18 +97,18 @@ namespace Belvavio.Engine.Core
 
             sceneObject.Position = path.Interpolate(arc);
 
-            Vector3 color = lookAt;
+            Vector3 currentLookAt = lookAt;
 
             if (oldLookAt != lookAt)
             {
                 time += dt;
                 // Despite its name, lerpLookAtTime acts as a rate: with 0.5 the fade from the old
                 // to the new target takes 2 seconds.
-                color = Vector3.Lerp(oldLookAt, color, MathHelper.Clamp(time * lerpLookAtTime, 0, 1));
+                currentLookAt = Vector3.Lerp(oldLookAt, currentLookAt, MathHelper.Clamp(time * lerpLookAtTime, 0, 1));
 
                 // Once the fade reaches the target, the old target is cleared and the timer reset
                 // so the next change starts from zero.
-                if (color == lookAt)
+                if (currentLookAt == lookAt)
                 {
                     oldLookAt = lookAt;
                     time = 0;
@@ -121,12 +121,12 @@ namespace Belvavio.Engine.Core
             {
                 // Skipped when the object sits on the look point, where no direction can be
                 // formed.
-                if (sceneObject.Position != color)
+                if (sceneObject.Position != currentLookAt)
                 {
                     Vector3 up = Vector3.UnitY;
                     Matrix result = Matrix.Identity;
 
-                    Matrix.CreateLookAt(ref sceneObject.Position, ref color, ref up, out result);
+                    Matrix.CreateLookAt(ref sceneObject.Position, ref currentLookAt, ref up, out result);
                     sceneObject.Rotation = Quaternion.CreateFromRotationMatrix(Matrix.Invert(result));
                 }
             }

@@ -43,9 +43,9 @@ namespace Belvavio.Engine.Graphics
 
             // Every queued item is cast to Entity, so registering any other IRender throws here.
             // Visible is not checked.
-            foreach (Entity meshr in renderQueue)
+            foreach (Entity entity in renderQueue)
             {
-                meshr.Model.Render(renderDevice);
+                entity.Model.Render(renderDevice);
             }
 
             // Revert back to defaults

@@ -140,9 +140,9 @@ namespace Belvavio.Engine.Graphics
         public override Effect LoadEffect(string name, string resourceGroup)
         {
             // attempt to retrieve a content manager for the given content group
-            var briefcase = this.GetContentManager(resourceGroup);
+            var contentManager = this.GetContentManager(resourceGroup);
             // GetContentManager always returns a manager, so this branch acts only as a guard.
-            if (briefcase == null)
+            if (contentManager == null)
             {
                 throw new ArgumentNullException("Content manager could not be created");
             }
@@ -159,12 +159,11 @@ namespace Belvavio.Engine.Graphics
                 {
                     // Loads are locked per group, so two threads never use one ContentManager at
                     // the same time.
-                    lock (briefcase)
+                    lock (contentManager)
                     {
                         // Only the text before the first dot is used. For example, "Water.fx"
                         // loads "Water", and "a.b.fx" loads "a".
-                        var effect = briefcase.Load<Effect>(EffectPath + nameSplit[0]);
-                        return effect;
+                        return contentManager.Load<Effect>(EffectPath + nameSplit[0]);
                     }
                 }
                 catch (Exception)
@@ -175,10 +174,9 @@ namespace Belvavio.Engine.Graphics
             else
             {
                 // Outside safe mode, load errors reach the caller.
-                lock (briefcase)
+                lock (contentManager)
                 {
-                    var effect = briefcase.Load<Effect>(EffectPath + nameSplit[0]);
-                    return effect;
+                    return contentManager.Load<Effect>(EffectPath + nameSplit[0]);
                 }
             }
         }
@@ -199,9 +197,9 @@ namespace Belvavio.Engine.Graphics
         public override Texture2D LoadTexture(string name, string resourceGroup)
         {
             // attempt to retrieve a content manager for the given content group
-            var briefcase = this.GetContentManager(resourceGroup);
+            var contentManager = this.GetContentManager(resourceGroup);
             // GetContentManager never returns null, so this branch acts only as a guard.
-            if (briefcase == null)
+            if (contentManager == null)
             {
                 throw new ArgumentNullException("Content manager could not be created");
             }
@@ -216,7 +214,7 @@ namespace Belvavio.Engine.Graphics
             }
 
             // attempt to load the texture, if it doesn't exist, return a default null texture.
-            lock (briefcase)
+            lock (contentManager)
             {
                 // The texture stays null if every attempt fails.
                 Texture2D output = null;
@@ -227,7 +225,7 @@ namespace Belvavio.Engine.Graphics
                     try
                     {
                         // The loop stops at the first successful load.
-                        output = briefcase.Load<Texture2D>(TexturePath + name);
+                        output = contentManager.Load<Texture2D>(TexturePath + name);
                         break;
                     }
                     catch (System.Exception)
@@ -265,9 +263,9 @@ namespace Belvavio.Engine.Graphics
         public override SpriteFont LoadFont(string name, string resourceGroup)
         {
             // attempt to retrieve a content manager for the given content group
-            var briefcase = this.GetContentManager(resourceGroup);
+            var contentManager = this.GetContentManager(resourceGroup);
             // GetContentManager never returns null, so this branch acts only as a guard.
-            if (briefcase == null)
+            if (contentManager == null)
             {
                 throw new ArgumentNullException("Content manager could not be created");
             }
@@ -281,12 +279,11 @@ namespace Belvavio.Engine.Graphics
                 // attempt to load the font, if it doesn't exist, return null.
                 try
                 {
-                    lock (briefcase)
+                    lock (contentManager)
                     {
                         // Any folder part of the name is dropped as well. For example,
                         // "ui/Arial.spritefont" loads FontPath + "Arial".
-                        var effect = briefcase.Load<SpriteFont>(FontPath + n);
-                        return effect;
+                        return contentManager.Load<SpriteFont>(FontPath + n);
                     }
                 }
                 catch (Exception)
@@ -296,10 +293,9 @@ namespace Belvavio.Engine.Graphics
             }
             else
             {
-                lock (briefcase)
+                lock (contentManager)
                 {
-                    var effect = briefcase.Load<SpriteFont>(FontPath + n);
-                    return effect;
+                    return contentManager.Load<SpriteFont>(FontPath + n);
                 }
             }
         }

@@ -30,7 +30,7 @@ namespace Belvavio.Engine.Graphics
         private int id; //unique ID for network;
         public ModelInstance Model;
 
-        private Vector3 previousLocalDirection = Vector3.Zero;
+        private Vector3 previousRootTranslation = Vector3.Zero;
         private Renderer renderer;
         private Quaternion previousRotation = Quaternion.Identity;
         protected bool centerOffset;
@@ -160,9 +160,9 @@ namespace Belvavio.Engine.Graphics
                             // the new delta.
                             if (currentKeyframe <= spatial.KeyFrame)
                             {
-                                localAnimTranslation.X -= previousLocalDirection.X;
-                                localAnimTranslation.Y -= previousLocalDirection.Y;
-                                localAnimTranslation.Z -= previousLocalDirection.Z;
+                                localAnimTranslation.X -= previousRootTranslation.X;
+                                localAnimTranslation.Y -= previousRootTranslation.Y;
+                                localAnimTranslation.Z -= previousRootTranslation.Z;
                                 interpolatedRotation *= Quaternion.Inverse(previousRotation);
                             }
 
@@ -191,9 +191,9 @@ namespace Belvavio.Engine.Graphics
 
                             // The raw root pose is stored, not the delta, so next frame's
                             // subtraction yields only the movement made between frames.
-                            previousLocalDirection.X = root.Translation.X;
-                            previousLocalDirection.Y = root.Translation.Y;
-                            previousLocalDirection.Z = root.Translation.Z;
+                            previousRootTranslation.X = root.Translation.X;
+                            previousRootTranslation.Y = root.Translation.Y;
+                            previousRootTranslation.Z = root.Translation.Z;
 
                             previousRotation.X = root.Rotation.X;
                             previousRotation.Y = root.Rotation.Y;

@@ -102,8 +102,8 @@ namespace Belvavio.Engine.Graphics
             // 360 / 80 = 4.5 degrees per segment, about 0.0785 radians.
             float step = MathHelper.ToRadians(360.0f / 80.0f); //2PI / number of line segments we want
             Vector3 right = Vector3.Zero, temp = Vector3.Zero;
-            right.X = (float)(radius1 * (float)Math.Cos(0));
-            right.Z = (float)(radius2 * (float)Math.Sin(0));
+            right.X = radius1 * (float)Math.Cos(0);
+            right.Z = radius2 * (float)Math.Sin(0);
             // Running one step past 2π closes the loop back onto the start point; float
             // accumulation may add or drop the last segment.
             for (float angle = step; angle < MathHelper.TwoPi + step; angle += step)
@@ -123,12 +123,12 @@ namespace Belvavio.Engine.Graphics
         public void DrawCircleXZ(Vector3 center, float radius, Color color)
         {
             Vector3 r = Vector3.Zero, r2 = Vector3.Zero, t1 = Vector3.Zero, t2 = Vector3.Zero;
-            const float quarter = (float)Math.PI / 10f;
+            const float angleStep = (float)Math.PI / 10f;
             r.X = radius;
             r.Z = 0;
             // The loop bound adds one step so the segment ending at π/2 is still drawn despite
             // float error in the accumulated angle.
-            for (float angle = quarter; angle < MathHelper.PiOver2 + quarter; angle += quarter)
+            for (float angle = angleStep; angle < MathHelper.PiOver2 + angleStep; angle += angleStep)
             {
                 r2.X = r.X;
                 r2.Z = r.Z;
@@ -154,10 +154,10 @@ namespace Belvavio.Engine.Graphics
         public void DrawCircleXY(Vector3 center, float radius, Color color)
         {
             Vector3 r = Vector3.Zero, r2 = Vector3.Zero, t1 = Vector3.Zero, t2 = Vector3.Zero;
-            const float quarter = (float)Math.PI / 10f;
+            const float angleStep = (float)Math.PI / 10f;
             r.X = radius;
             r.Y = 0;
-            for (float angle = quarter; angle < MathHelper.PiOver2 + quarter; angle += quarter)
+            for (float angle = angleStep; angle < MathHelper.PiOver2 + angleStep; angle += angleStep)
             {
                 r2.X = r.X;
                 r2.Y = r.Y;
@@ -343,27 +343,27 @@ namespace Belvavio.Engine.Graphics
 
             //convert screen coordinates to -1 1
             
-            p1.X = (float)p1.X / RenderWindow.Width;
+            p1.X = p1.X / RenderWindow.Width;
             // Maps 0..Width to -1..1; e.g. x=640 on a 1280-wide window gives 0.
             p1.X = MathHelper.Lerp(-1 , 1, p1.X);
-            p1.Y = (float)p1.Y / RenderWindow.Height;
+            p1.Y = p1.Y / RenderWindow.Height;
             // Y is flipped because screen Y grows downward while clip Y grows upward; y=0 becomes
             // 1.
             p1.Y = MathHelper.Lerp(1, -1, p1.Y);
 
-            p2.X = (float)p2.X / RenderWindow.Width;
+            p2.X = p2.X / RenderWindow.Width;
             p2.X = MathHelper.Lerp(-1, 1, p2.X);
-            p2.Y = (float)p2.Y / RenderWindow.Height;
+            p2.Y = p2.Y / RenderWindow.Height;
             p2.Y = MathHelper.Lerp(1, -1, p2.Y);
 
-            p3.X = (float)p3.X / RenderWindow.Width;
+            p3.X = p3.X / RenderWindow.Width;
             p3.X = MathHelper.Lerp(-1, 1, p3.X);
-            p3.Y = (float)p3.Y / RenderWindow.Height;
+            p3.Y = p3.Y / RenderWindow.Height;
             p3.Y = MathHelper.Lerp(1, -1, p3.Y);
 
-            p4.X = (float)p4.X / RenderWindow.Width;
+            p4.X = p4.X / RenderWindow.Width;
             p4.X = MathHelper.Lerp(-1, 1, p4.X);
-            p4.Y = (float)p4.Y / RenderWindow.Height;
+            p4.Y = p4.Y / RenderWindow.Height;
             p4.Y = MathHelper.Lerp(1, -1, p4.Y);
             
 

@@ -97,11 +97,11 @@ namespace Belvavio.Engine.Graphics
             bw.Write(effectAsset);
 
             bw.Write(parameters.Count);
-            Vector2 f;
-            Vector3 ff;
-            Vector4 ffvv;
-            Matrix fff;
-            float[] ff2;
+            Vector2 vector2;
+            Vector3 vector3;
+            Vector4 vector4;
+            Matrix matrix;
+            float[] floatArray;
             int i;
 
             foreach (KeyValuePair<string, Param> keyvalue in parameters)
@@ -117,23 +117,23 @@ namespace Belvavio.Engine.Graphics
                         break;
 
                     case ParamType.VECTOR2:
-                        f = (Vector2)keyvalue.Value.Value;
-                        VectorWriter.Write2(bw, ref f);
+                        vector2 = (Vector2)keyvalue.Value.Value;
+                        VectorWriter.Write2(bw, ref vector2);
                         break;
 
                     case ParamType.VECTOR3:
-                        ff = (Vector3)keyvalue.Value.Value;
-                        VectorWriter.Write3(bw, ref ff);
+                        vector3 = (Vector3)keyvalue.Value.Value;
+                        VectorWriter.Write3(bw, ref vector3);
                         break;
 
                     case ParamType.VECTOR4:
-                        ffvv = (Vector4)keyvalue.Value.Value;
-                        VectorWriter.Write4(bw, ref ffvv);
+                        vector4 = (Vector4)keyvalue.Value.Value;
+                        VectorWriter.Write4(bw, ref vector4);
                         break;
 
                     case ParamType.MATRIX:
-                        fff = (Matrix)keyvalue.Value.Value;
-                        MatrixWriter.Write(bw, ref fff);
+                        matrix = (Matrix)keyvalue.Value.Value;
+                        MatrixWriter.Write(bw, ref matrix);
                         break;
 
                     case ParamType.TEXTURE2D:
@@ -142,13 +142,13 @@ namespace Belvavio.Engine.Graphics
                         break;
 
                     case ParamType.FLOAT_ARRAY:
-                        ff2 = (float[])keyvalue.Value.Value;
+                        floatArray = (float[])keyvalue.Value.Value;
                         // Float arrays are length-prefixed so the reader knows how many floats to
                         // read.
-                        bw.Write(ff2.Length);
-                        for (i = 0; i < ff2.Length; i++)
+                        bw.Write(floatArray.Length);
+                        for (i = 0; i < floatArray.Length; i++)
                         {
-                            bw.Write(ff2[i]);
+                            bw.Write(floatArray[i]);
                         }
                         break;
                 }

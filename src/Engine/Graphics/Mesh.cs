@@ -186,19 +186,19 @@ namespace Belvavio.Engine.Graphics
             return mesh;
         }
 
-        public static Mesh DeSerialise(byte[] data2, GraphicsDevice device, BufferUsage resourceUsage)
+        public static Mesh DeSerialise(byte[] data, GraphicsDevice device, BufferUsage resourceUsage)
         {
             Mesh mesh = new Mesh();
 
-            // BitConvert advances its own read position through data2, so these calls must follow
+            // BitConvert advances its own read position through data, so these calls must follow
             // the file order.
-            BitConvert.BitToVector3(data2, ref mesh.boundingBox.Min);
-            BitConvert.BitToVector3(data2, ref mesh.boundingBox.Max);
+            BitConvert.BitToVector3(data, ref mesh.boundingBox.Min);
+            BitConvert.BitToVector3(data, ref mesh.boundingBox.Max);
 
-            BitConvert.BitToVector3(data2, ref mesh.boundingSphere.Center);
-            mesh.boundingSphere.Radius = BitConvert.BitToFloat(data2);
+            BitConvert.BitToVector3(data, ref mesh.boundingSphere.Center);
+            mesh.boundingSphere.Radius = BitConvert.BitToFloat(data);
 
-            int vertexCount = BitConvert.BitToInt(data2);
+            int vertexCount = BitConvert.BitToInt(data);
 
             float[] _vertexData = new float[vertexCount];
 
@@ -206,16 +206,16 @@ namespace Belvavio.Engine.Graphics
             
             for (int i = 0; i < vertexCount; i++)
             {
-                _vertexData[i] = BitConvert.BitToFloat(data2);
+                _vertexData[i] = BitConvert.BitToFloat(data);
             }
 
             mesh.CreateVertexBuffer(_vertexData, device, resourceUsage);
 
-            int meshPartCount = BitConvert.BitToInt(data2);
+            int meshPartCount = BitConvert.BitToInt(data);
             mesh.MeshParts = new List<MeshPart>(meshPartCount);
             for (int i = 0; i < meshPartCount; i++)
             {
-                mesh.MeshParts.Add(MeshPart.DeSerialise(data2, device, resourceUsage));
+                mesh.MeshParts.Add(MeshPart.DeSerialise(data, device, resourceUsage));
             }
             return mesh;
         }
@@ -232,7 +232,7 @@ namespace Belvavio.Engine.Graphics
             {
                 ulong token = br.ReadUInt64();
                 // Wrong file header gives null rather than an exception; callers must check.
-                if (token != 200710312ul)
+                if (token != Model.BinVersion.BIN_IMPORT_VERSION_MESH)
                     return null;
 
                 int meshCount = br.ReadInt32();
@@ -265,7 +265,7 @@ namespace Belvavio.Engine.Graphics
             BinaryReader br = new BinaryReader(ms);
 
             ulong token = br.ReadUInt64();
-            if (token != 200710312ul)
+            if (token != Model.BinVersion.BIN_IMPORT_VERSION_MESH)
                 return null;
 
             int meshCount = br.ReadInt32();

@@ -87,18 +87,18 @@ namespace Belvavio.Engine.Graphics
         {
         
 
-            MeshPart mesh = new MeshPart();
-            mesh.BaseVertex = br.ReadInt32();
-            mesh.NumVertices = br.ReadInt32();
-            mesh.StartIndex = br.ReadInt32();
+            MeshPart part = new MeshPart();
+            part.BaseVertex = br.ReadInt32();
+            part.NumVertices = br.ReadInt32();
+            part.StartIndex = br.ReadInt32();
             // Two bytes are read here because Serialise wrote a short.
-            mesh.StreamOffset = br.ReadInt16();
-            mesh.PrimitiveType = (PrimitiveType)br.ReadInt32();
-            mesh.PrimitiveCount = br.ReadInt32();
-            mesh.VertexStride = br.ReadInt32();
+            part.StreamOffset = br.ReadInt16();
+            part.PrimitiveType = (PrimitiveType)br.ReadInt32();
+            part.PrimitiveCount = br.ReadInt32();
+            part.VertexStride = br.ReadInt32();
             
             int nVertexElements = br.ReadInt32();
-            mesh.VertexElements = new VertexElement[nVertexElements];
+            part.VertexElements = new VertexElement[nVertexElements];
 
             for (int i = 0; i < nVertexElements; i ++)
 			{
@@ -112,20 +112,20 @@ namespace Belvavio.Engine.Graphics
 
 			VertexElement element = new VertexElement(stream, offset, vertexElementFormat, vertexElementMethod, vertexElementUsage, usageIndex);
 
-            mesh.VertexElements[i] = element;
+            part.VertexElements[i] = element;
             }
 
             int nbIndices				= br.ReadInt32();
             // NumIndices is not written out; it is restored from the stored index count.
-            mesh.NumIndices	            = nbIndices;
+            part.NumIndices	            = nbIndices;
             int[] indices = new int[nbIndices];
 
 		    for (int i = 0; i < nbIndices; i ++)
 		    {
 		        indices[i]	= br.ReadInt32();
 		    }
-            mesh.CreateIndexBuffer(indices, device, resourceUsage);
-            return mesh;
+            part.CreateIndexBuffer(indices, device, resourceUsage);
+            return part;
         }
 
         /// <summary>
@@ -136,17 +136,17 @@ namespace Belvavio.Engine.Graphics
         {
 
 
-            MeshPart mesh = new MeshPart();
-            mesh.BaseVertex = BitConvert.BitToInt(data);
-            mesh.NumVertices =  BitConvert.BitToInt(data);
-            mesh.StartIndex = BitConvert.BitToInt(data);
-            mesh.StreamOffset = BitConvert.BitToInt16(data);
-            mesh.PrimitiveType = (PrimitiveType)BitConvert.BitToInt(data);
-            mesh.PrimitiveCount =BitConvert.BitToInt(data);
-            mesh.VertexStride = BitConvert.BitToInt(data);
+            MeshPart part = new MeshPart();
+            part.BaseVertex = BitConvert.BitToInt(data);
+            part.NumVertices =  BitConvert.BitToInt(data);
+            part.StartIndex = BitConvert.BitToInt(data);
+            part.StreamOffset = BitConvert.BitToInt16(data);
+            part.PrimitiveType = (PrimitiveType)BitConvert.BitToInt(data);
+            part.PrimitiveCount =BitConvert.BitToInt(data);
+            part.VertexStride = BitConvert.BitToInt(data);
 
             int nVertexElements = BitConvert.BitToInt(data);
-            mesh.VertexElements = new VertexElement[nVertexElements];
+            part.VertexElements = new VertexElement[nVertexElements];
 
             for (int i = 0; i < nVertexElements; i++)
             {
@@ -159,19 +159,19 @@ namespace Belvavio.Engine.Graphics
 
                 VertexElement element = new VertexElement(stream, offset, vertexElementFormat, vertexElementMethod, vertexElementUsage, usageIndex);
 
-                mesh.VertexElements[i] = element;
+                part.VertexElements[i] = element;
             }
 
             int nbIndices = BitConvert.BitToInt(data);
-            mesh.NumIndices = nbIndices;
+            part.NumIndices = nbIndices;
             int[] indices = new int[nbIndices];
 
             for (int i = 0; i < nbIndices; i++)
             {
                 indices[i] = BitConvert.BitToInt(data);
             }
-            mesh.CreateIndexBuffer(indices, device, resourceUsage);
-            return mesh;
+            part.CreateIndexBuffer(indices, device, resourceUsage);
+            return part;
         }
         #endregion
         #endregion I/O

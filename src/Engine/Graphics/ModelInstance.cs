@@ -319,10 +319,10 @@ namespace Belvavio.Engine.Graphics
             if (tracks[spatialTrack].KeyFrame == tracks[spatialTrack].KeyFrames - 1)
             {
                 Vector3 nextKeyTranslate = rootBone.Tracks[spatialTrack].Translations[tracks[spatialTrack].KeyFrame - 1] + rootBone.Tracks[spatialTrack].Translations[0];
-                Quaternion nextKeyDirection = rootBone.Tracks[spatialTrack].Rotations[tracks[spatialTrack].KeyFrame - 1] * (rootBone.Tracks[spatialTrack].Rotations[0]);
+                Quaternion nextKeyRotation = rootBone.Tracks[spatialTrack].Rotations[tracks[spatialTrack].KeyFrame - 1] * (rootBone.Tracks[spatialTrack].Rotations[0]);
 
                 Vector3.Lerp(ref rootBone.Tracks[spatialTrack].Translations[tracks[spatialTrack].KeyFrame - 1], ref nextKeyTranslate, tracks[spatialTrack].KeyFactor, out t);
-                Quaternion.Slerp(ref rootBone.Tracks[spatialTrack].Rotations[tracks[spatialTrack].KeyFrame - 1], ref nextKeyDirection, tracks[spatialTrack].KeyFactor, out q);
+                Quaternion.Slerp(ref rootBone.Tracks[spatialTrack].Rotations[tracks[spatialTrack].KeyFrame - 1], ref nextKeyRotation, tracks[spatialTrack].KeyFactor, out q);
             }
             else if (tracks[spatialTrack].KeyFrame == 0)
             {
@@ -1021,7 +1021,7 @@ namespace Belvavio.Engine.Graphics
             FileStream file = new FileStream(filename, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(file);
 
-            writer.Write(642273344ul);
+            writer.Write(Model.BinVersion.BIN_EXPORT_VERSION);
             string rendererName = RendererManager.GetRendererName(renderer);
             // An unregistered renderer is saved as "DefaultRenderer" so that loading always finds
             // a name.
@@ -1077,7 +1077,7 @@ namespace Belvavio.Engine.Graphics
             FileStream file = new FileStream(filename, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(file);
 
-            writer.Write(200710312ul);
+            writer.Write(Model.BinVersion.BIN_EXPORT_VERSION_MATERIAL);
             writer.Write(ShaderInstances.Length);
             foreach (Shader shader in ShaderInstances)
             {
@@ -1095,7 +1095,7 @@ namespace Belvavio.Engine.Graphics
             FileStream file = new FileStream(filename, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(file);
 
-            writer.Write(20071120ul);
+            writer.Write(Model.BinVersion.BIN_EXPORT_VERSION_COLLISION);
             writer.Write(obbList.Count);
             foreach (CollisionBox collisionBox in obbList)
             {
@@ -1109,7 +1109,7 @@ namespace Belvavio.Engine.Graphics
             FileStream file = new FileStream(filename, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(file);
 
-            writer.Write(200710312ul);
+            writer.Write(Model.BinVersion.BIN_EXPORT_VERSION_MESH);
 
             // Write mesh data.
             writer.Write(meshes.Count);
@@ -1129,7 +1129,7 @@ namespace Belvavio.Engine.Graphics
             FileStream file = new FileStream(filename, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(file);
 
-            writer.Write(200710312ul);
+            writer.Write(Model.BinVersion.BIN_EXPORT_VERSION_BONE);
 
             // Write bone data.
             writer.Write(bones.Length);
@@ -1154,7 +1154,7 @@ namespace Belvavio.Engine.Graphics
             FileStream file = new FileStream(filename, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(file);
 
-            writer.Write(20071204ul);
+            writer.Write(Model.BinVersion.BIN_EXPORT_VERSION_ANIM);
             writer.Write(bones.Length);
 
             for (int i = 0; i < bones.Length; i++)

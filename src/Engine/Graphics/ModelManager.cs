@@ -111,15 +111,15 @@ namespace Belvavio.Engine.Graphics
             }
 
             FileStream fs = File.OpenRead(filename);
-            StreamReader loader = new StreamReader(fs);
+            StreamReader reader = new StreamReader(fs);
 
-            string currentStream = loader.ReadToEnd();
+            string text = reader.ReadToEnd();
 
             fs.Close();
 
             // Splitting on both '\n' and '\r' leaves empty entries for CRLF line ends, and the
             // length check below skips them.
-            string[] values = currentStream.Split(new char[] { '\n', '\r' });
+            string[] values = text.Split(new char[] { '\n', '\r' });
 
             string materialRenderer = "DefaultRenderer";
             string meshName = assetName+".mesh";

@@ -519,11 +519,11 @@ namespace Belvavio.Engine.Graphics
              particle.Velocity = particle.Velocity * particleScale;
 
              // Color
-             float i = Rand.Unit();
-             particle.Color.X = ((maxColorRange.X - minColorRange.X) * i) + minColorRange.X;
-             particle.Color.Y = ((maxColorRange.Y - minColorRange.Y) * i) + minColorRange.Y;
-             particle.Color.Z = ((maxColorRange.Z - minColorRange.Z) * i) + minColorRange.Z;
-             particle.Color.W = ((maxColorRange.W - minColorRange.W) * i) + minColorRange.W;
+             float colorFactor = Rand.Unit();
+             particle.Color.X = ((maxColorRange.X - minColorRange.X) * colorFactor) + minColorRange.X;
+             particle.Color.Y = ((maxColorRange.Y - minColorRange.Y) * colorFactor) + minColorRange.Y;
+             particle.Color.Z = ((maxColorRange.Z - minColorRange.Z) * colorFactor) + minColorRange.Z;
+             particle.Color.W = ((maxColorRange.W - minColorRange.W) * colorFactor) + minColorRange.W;
 
              // UV
              float uvOffsetX = ((float)random.Next(minUVOffsetX, maxUVOffsetX + 1)) * textureOffsetX;

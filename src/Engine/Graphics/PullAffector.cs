@@ -156,12 +156,12 @@ namespace Belvavio.Engine.Graphics
                     float t = particles[i].Age / particles[i].LifeTime;
 
                     Vector3 diff = targetPos - particles[i].Position;
-                    float bob = diff.LengthSquared();
+                    float distanceSquared = diff.LengthSquared();
                     // Skipping near-zero distances avoids normalising a zero vector, which would
                     // produce NaN components.
-                    if (bob > float.Epsilon)
+                    if (distanceSquared > float.Epsilon)
                     {
-                        if (bob < this.minDist2)
+                        if (distanceSquared < this.minDist2)
                             particles[i].Age = float.MaxValue; // Kill it
 
                         diff.Normalize();

@@ -108,12 +108,12 @@ namespace Belvavio.Engine.Graphics
 
             // Normalises the offset into a unit outward direction. A radius of 3 at angle 0 gives
             // a velocity of (1, 0, 0). A zero radius has no defined direction.
-            float inverse = x*x + y*y + z*z;
-            float rootInverse = 1 / (float)Math.Sqrt(inverse);
+            float lengthSquared = x*x + y*y + z*z;
+            float inverseLength = 1 / (float)Math.Sqrt(lengthSquared);
 
-            particle.Velocity.X = x * rootInverse;
-            particle.Velocity.Y = y * rootInverse;
-            particle.Velocity.Z = z * rootInverse;
+            particle.Velocity.X = x * inverseLength;
+            particle.Velocity.Y = y * inverseLength;
+            particle.Velocity.Z = z * inverseLength;
 
             particle.Force.X = particle.Velocity.X;
             particle.Force.Y = particle.Velocity.Y;

@@ -62,7 +62,7 @@ namespace Belvavio.Engine.Graphics
         private float radiusStep;
         private float offsetStep;
 
-        private Vector3 mem;
+        private Vector3 lastParticlePosition;
 
         /// <summary>
         /// Initializes a new instance of the SpiralEmitter2 class.
@@ -151,14 +151,14 @@ namespace Belvavio.Engine.Graphics
             // The direction comes from the previously generated particle, which makes the velocity
             // tangent to the spiral. Two equal positions give a zero vector, and normalising it
             // yields NaN.
-            particle.Velocity = particle.Position - mem;
+            particle.Velocity = particle.Position - lastParticlePosition;
             Vector3.Normalize(ref particle.Velocity, out particle.Velocity);
 
             particle.Force.X = particle.Velocity.X;
             particle.Force.Y = particle.Velocity.Y;
             particle.Force.Z = particle.Velocity.Z;
 
-            mem = particle.Position;
+            lastParticlePosition = particle.Position;
             base.GenerateParticle(ref particle, dt);
         }
 

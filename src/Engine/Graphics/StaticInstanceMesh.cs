@@ -222,7 +222,7 @@ namespace Belvavio.Engine.Graphics
             // ignored.
             int nbi = model.Meshes[0].MeshParts.Count;
             Mesh modelMesh = model.Meshes[0];
-            MeshPart mesh = modelMesh.MeshParts[0];
+            MeshPart part = modelMesh.MeshParts[0];
 
             Material material = new Material("NewMaterial", shaderFile);
             material.AddParameter("Texture", new Material.Param(Material.ParamType.TEXTURE2D, textureAsset));
@@ -233,17 +233,17 @@ namespace Belvavio.Engine.Graphics
             shader.CommitAllParameters(content);
 
             // Get vertexdecl
-            VertexDeclaration maindcl = new VertexDeclaration(RenderWindow.GraphicsDevice, mesh.VertexElements);
+            VertexDeclaration maindcl = new VertexDeclaration(RenderWindow.GraphicsDevice, part.VertexElements);
 
             // Get data of vertex
             float[] vertices = new float[modelMesh.VertexBuffer.SizeInBytes / 4];
             modelMesh.VertexBuffer.GetData<float>(vertices);
 
             // Assumes a 32-bit index buffer; 16-bit indices would be misread in pairs.
-            int[] indices = new int[mesh.IndexBuffer.SizeInBytes / 4];
-            mesh.IndexBuffer.GetData<int>(indices);
+            int[] indices = new int[part.IndexBuffer.SizeInBytes / 4];
+            part.IndexBuffer.GetData<int>(indices);
 
-            StaticInstanceMesh im = new StaticInstanceMesh(shader, mesh.VertexElements, vertices, indices, mesh.VertexStride, usage);
+            StaticInstanceMesh im = new StaticInstanceMesh(shader, part.VertexElements, vertices, indices, part.VertexStride, usage);
             return im;
         }
 

@@ -210,27 +210,27 @@ namespace Belvavio.Engine.Gui
 
                 // The previous frame's stick, with the D-pad overriding it. Left is applied after
                 // right, so Left wins if both are pressed.
-                Vector2 leftStick = lastState.ThumbSticks.Left;
-                leftStick.X = lastState.DPad.Right == ButtonState.Pressed ? 1f : leftStick.X;
-                leftStick.X = lastState.DPad.Left == ButtonState.Pressed ? -1f : leftStick.X;
+                Vector2 lastLeftStick = lastState.ThumbSticks.Left;
+                lastLeftStick.X = lastState.DPad.Right == ButtonState.Pressed ? 1f : lastLeftStick.X;
+                lastLeftStick.X = lastState.DPad.Left == ButtonState.Pressed ? -1f : lastLeftStick.X;
 
-                Vector2 controllerLS = state.ThumbSticks.Left;
+                Vector2 leftStick = state.ThumbSticks.Left;
                 {
                     //Controller
-                    controllerLS.X = state.DPad.Right == ButtonState.Pressed ? 1f : controllerLS.X;
-                    controllerLS.X = state.DPad.Left == ButtonState.Pressed ? -1f : controllerLS.X;
+                    leftStick.X = state.DPad.Right == ButtonState.Pressed ? 1f : leftStick.X;
+                    leftStick.X = state.DPad.Left == ButtonState.Pressed ? -1f : leftStick.X;
 
                     // The first crossing of 0.5 fires at once. After a hold longer than 0.5 s, it
                     // repeats each time the repeat timer passes 0.15 s. At 60 fps, with dt about
                     // 0.0167, that is every 10 frames.
-                    if (Math.Abs(controllerLS.X) > .5f)
+                    if (Math.Abs(leftStick.X) > .5f)
                     {
                         leftStickHoldTimer.X += dt;
                         // The previous frame was below the threshold, so this is a fresh push and
                         // not a repeat.
-                        if (Math.Abs(leftStick.X) < .5f)
+                        if (Math.Abs(lastLeftStick.X) < .5f)
                         {
-                            action = controllerLS.X > 0 ? Action.RIGHT : Action.LEFT;
+                            action = leftStick.X > 0 ? Action.RIGHT : Action.LEFT;
                             time = 0f;
                             leftStickIterationTimer.X = 0;
                         }
@@ -239,7 +239,7 @@ namespace Belvavio.Engine.Gui
                             leftStickIterationTimer.X += dt;
                             if (leftStickIterationTimer.X > 0.15f)
                             {
-                                action = controllerLS.X > 0 ? Action.RIGHT : Action.LEFT;
+                                action = leftStick.X > 0 ? Action.RIGHT : Action.LEFT;
                                 time = 0f;
                                 leftStickIterationTimer.X = 0;
                             }
@@ -251,20 +251,20 @@ namespace Belvavio.Engine.Gui
                         leftStickHoldTimer.X = 0;
                     }
 
-                    controllerLS.Y = state.DPad.Up == ButtonState.Pressed ? 1.0f : controllerLS.Y;
-                    controllerLS.Y = state.DPad.Down == ButtonState.Pressed ? -1f : controllerLS.Y;
+                    leftStick.Y = state.DPad.Up == ButtonState.Pressed ? 1.0f : leftStick.Y;
+                    leftStick.Y = state.DPad.Down == ButtonState.Pressed ? -1f : leftStick.Y;
 
-                    leftStick.Y = lastState.DPad.Up == ButtonState.Pressed ? 1.0f : leftStick.Y;
-                    leftStick.Y = lastState.DPad.Down == ButtonState.Pressed ? -1f : leftStick.Y;
+                    lastLeftStick.Y = lastState.DPad.Up == ButtonState.Pressed ? 1.0f : lastLeftStick.Y;
+                    lastLeftStick.Y = lastState.DPad.Down == ButtonState.Pressed ? -1f : lastLeftStick.Y;
 
                     // Vertical is evaluated after horizontal, so on a diagonal UP or DOWN
                     // overrides LEFT or RIGHT in the same frame.
-                    if (Math.Abs(controllerLS.Y) > .5f)
+                    if (Math.Abs(leftStick.Y) > .5f)
                     {
                         leftStickHoldTimer.Y += dt;
-                        if (Math.Abs(leftStick.Y) < .5f)
+                        if (Math.Abs(lastLeftStick.Y) < .5f)
                         {
-                            action = controllerLS.Y > 0 ? Action.UP : Action.DOWN;
+                            action = leftStick.Y > 0 ? Action.UP : Action.DOWN;
                             time = 0f;
                             leftStickIterationTimer.Y = 0;
                         }
@@ -273,7 +273,7 @@ namespace Belvavio.Engine.Gui
                             leftStickIterationTimer.Y += dt;
                             if (leftStickIterationTimer.Y > 0.15f)
                             {
-                                action = controllerLS.Y > 0 ? Action.UP : Action.DOWN;
+                                action = leftStick.Y > 0 ? Action.UP : Action.DOWN;
                                 time = 0f;
                                 leftStickIterationTimer.Y = 0;
                             }

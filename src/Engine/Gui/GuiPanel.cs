@@ -688,20 +688,20 @@ namespace Belvavio.Engine.Gui {
             float scaledOriginX = (origin.X * DerivedWidth);
             float scaledOriginY = (origin.Y * DerivedHeight);
             Vector3 topLeft = Vector3.Transform(new Vector3(-scaledOriginX, -scaledOriginY, 0), transform);
-            Vector3 topRight = Vector3.Transform(new Vector3(-scaledOriginX, DerivedHeight - (scaledOriginY), 0), transform);
-            Vector3 bottomLeft = Vector3.Transform(new Vector3(DerivedWidth - scaledOriginX, -scaledOriginY, 0), transform);
+            Vector3 bottomLeft = Vector3.Transform(new Vector3(-scaledOriginX, DerivedHeight - (scaledOriginY), 0), transform);
+            Vector3 topRight = Vector3.Transform(new Vector3(DerivedWidth - scaledOriginX, -scaledOriginY, 0), transform);
             Vector3 bottomRight = Vector3.Transform(new Vector3(DerivedWidth - scaledOriginX, DerivedHeight - (scaledOriginY), 0), transform);
             // The transform works in screen fractions, so the corners are scaled by the window
             // size to get pixels.
             topLeft.X *= RenderWindow.Width;
             topLeft.Y *= RenderWindow.Height;
-            topRight.X *= RenderWindow.Width;
-            topRight.Y *= RenderWindow.Height;
             bottomLeft.X *= RenderWindow.Width;
             bottomLeft.Y *= RenderWindow.Height;
+            topRight.X *= RenderWindow.Width;
+            topRight.Y *= RenderWindow.Height;
             bottomRight.X *= RenderWindow.Width;
             bottomRight.Y *= RenderWindow.Height;
-            LineRenderer.Instance.DrawScreenQuad(topLeft, topRight, bottomLeft, bottomRight, panelColor);
+            LineRenderer.Instance.DrawScreenQuad(topLeft, bottomLeft, topRight, bottomRight, panelColor);
             foreach (GuiPanel panel in this) {
                 panel.DrawPanels();
             }

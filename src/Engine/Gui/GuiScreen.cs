@@ -292,25 +292,11 @@ namespace Belvavio.Engine.Gui
                 int nEffect = br.ReadInt32();
                 for (int a = 0; a < nEffect; a++)
                 {
-                    GuiPanel target = root;
                     GuiPanel activator = root;
-                    // Target and activator are stored as child-name paths from the root. Every
+                    GuiPanel target = root;
+                    // Activator and target are stored as child-name paths from the root. Every
                     // name is still read after a miss, to keep the stream aligned for the next
                     // effect.
-                    int depthToTarget = br.ReadInt32();
-                    for (int b = 0; b < depthToTarget; b++)
-                    {
-                        String panelName = br.ReadString();
-                        if (target.GetChild(panelName) == null)
-                        {
-                            validEffect = false;
-                        }
-                        if (validEffect)
-                        {
-                            target = target.GetChild(panelName);
-                        }
-                    }
-
                     int depthToActivator = br.ReadInt32();
                     for (int b = 0; b < depthToActivator; b++)
                     {
@@ -325,17 +311,31 @@ namespace Belvavio.Engine.Gui
                         }
                     }
 
+                    int depthToTarget = br.ReadInt32();
+                    for (int b = 0; b < depthToTarget; b++)
+                    {
+                        String panelName = br.ReadString();
+                        if (target.GetChild(panelName) == null)
+                        {
+                            validEffect = false;
+                        }
+                        if (validEffect)
+                        {
+                            target = target.GetChild(panelName);
+                        }
+                    }
+
 
                     if (validEffect)
                     {
                         // An effect whose path no longer resolves is still read to advance the
                         // stream, but is discarded.
-                        screen.AddEffect(GuiPanelEffect.DeSerialise(br, target, activator));
+                        screen.AddEffect(GuiPanelEffect.DeSerialise(br, activator, target));
                     }
                     else
                     {
                         // read the effect anyway, but don't add it to the list
-                        GuiPanelEffect.DeSerialise(br, target, activator);
+                        GuiPanelEffect.DeSerialise(br, activator, target);
                     }
 
                     validEffect = true;
@@ -381,22 +381,8 @@ namespace Belvavio.Engine.Gui
             int nEffect = br.ReadInt32();
             for (int a = 0; a < nEffect; a ++)
             {
-                GuiPanel target = root;
                 GuiPanel activator = root;
-                int depthToTarget = br.ReadInt32();
-                for (int b = 0; b < depthToTarget; b ++)
-                {
-                    String panelName = br.ReadString();
-                    if (target.GetChild(panelName) == null)
-                    {
-                        validEffect = false;
-                    }
-                    if (validEffect)
-                    {
-                        target = target.GetChild(panelName);
-                    }
-                }
-
+                GuiPanel target = root;
                 int depthToActivator = br.ReadInt32();
                 for (int b = 0; b < depthToActivator; b ++)
                 {
@@ -411,15 +397,29 @@ namespace Belvavio.Engine.Gui
                     }
                 }
 
+                int depthToTarget = br.ReadInt32();
+                for (int b = 0; b < depthToTarget; b ++)
+                {
+                    String panelName = br.ReadString();
+                    if (target.GetChild(panelName) == null)
+                    {
+                        validEffect = false;
+                    }
+                    if (validEffect)
+                    {
+                        target = target.GetChild(panelName);
+                    }
+                }
+
 
                 if (validEffect)
                 {
-                    screen.AddEffect(GuiPanelEffect.DeSerialise(br, target, activator));
+                    screen.AddEffect(GuiPanelEffect.DeSerialise(br, activator, target));
                 }
                 else
                 {
                     // read the effect anyway, but don't add it to the list
-                    GuiPanelEffect.DeSerialise(br, target, activator);
+                    GuiPanelEffect.DeSerialise(br, activator, target);
                 }
                 
                 validEffect = true;

@@ -178,13 +178,13 @@ namespace Belvavio.Engine.Gui {
             imageOrigin.Y = origin.Y * TextHeight;
 
             Vector3 pos = new Vector3();
-            Vector3 rs = new Vector3();
+            Vector3 translation = new Vector3();
             Quaternion rot = new Quaternion();
 
-            transform.Decompose(out pos, out rot, out rs);
+            transform.Decompose(out pos, out rot, out translation);
 
-            rs.X *= RenderWindow.Width;
-            rs.Y *= RenderWindow.Height;
+            translation.X *= RenderWindow.Width;
+            translation.Y *= RenderWindow.Height;
 
             float rw = RenderWindow.Width * DerivedWidth;
             float rh = RenderWindow.Height * DerivedHeight;
@@ -209,7 +209,7 @@ namespace Belvavio.Engine.Gui {
             // Transforming the zero vector by the transform, with its translation replaced by the
             // pixel position, gives that pixel position as the point where the text is drawn.
             Matrix temp_trans = transform;
-            temp_trans.Translation = rs;
+            temp_trans.Translation = translation;
             Vector2 pos2d = Vector2.Transform(temp, temp_trans);
 
             if (font != null && !string.IsNullOrEmpty(text)) {

@@ -182,15 +182,15 @@ namespace Belvavio.Engine.Gui {
             imageOrigin.Y = origin.Y * rectangle.Height;
 
             Vector3 pos = new Vector3();
-            Vector3 rs = new Vector3();
+            Vector3 translation = new Vector3();
             Quaternion rot = new Quaternion();
 
-            transform.Decompose(out pos, out rot, out rs);
+            transform.Decompose(out pos, out rot, out translation);
 
             // The translation is stored as a fraction of the window, so it is turned into pixels
             // here.
-            rs.X *= RenderWindow.Width;
-            rs.Y *= RenderWindow.Height;
+            translation.X *= RenderWindow.Width;
+            translation.Y *= RenderWindow.Height;
 
             float rw = RenderWindow.Width * DerivedWidth;
             float rh = RenderWindow.Height * DerivedHeight;
@@ -223,16 +223,16 @@ namespace Belvavio.Engine.Gui {
 
             Rectangle r = rectangle;
             // Cropping is applied against the direct parent first and then against each ancestor
-            // in turn, so the result is clipped by every container. The draw position in rs may
-            // move each time the left or top edge is cut.
+            // in turn, so the result is clipped by every container. The draw position in
+            // translation may move each time the left or top edge is cut.
             if (hideOutsideParent) {
-                r = GetCutRectangle(rectangle, parent, ref rs);
+                r = GetCutRectangle(rectangle, parent, ref translation);
                 for (GuiPanel p = parent.Parent; p != null; p = p.Parent) {
-                    r = GetCutRectangle(r, p, ref rs);
+                    r = GetCutRectangle(r, p, ref translation);
                 }
             }
 
-            sb.Draw(texture, new Vector2(rs.X, rs.Y),
+            sb.Draw(texture, new Vector2(translation.X, translation.Y),
                 r, color, DerivedRotation, imageOrigin, new Vector2(pos.X, pos.Y), spriteEffect, depth);
             base.Render(sb);
         }

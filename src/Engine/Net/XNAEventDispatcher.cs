@@ -57,17 +57,17 @@ namespace Belvavio.Engine.Net
             // none of its gamers remain in AllGamers.
             if (machines.Contains(arguments.Gamer.Machine))
             {
-                bool isRemoved = false;
+                bool stillInSession = false;
                 // Only remove if machine is no longer in AllGamers
                 foreach (NetworkGamer g in ns.AllGamers)
                 {
                     if (g.Machine == arguments.Gamer.Machine)
                     {
-                        isRemoved = true;
+                        stillInSession = true;
                     }
                 }
 
-                if (!isRemoved)
+                if (!stillInSession)
                 {
                     machines.Remove(arguments.Gamer.Machine);
                 }
@@ -99,7 +99,7 @@ namespace Belvavio.Engine.Net
                     if (machine.Gamers.Count > 0)
                     {
                         // Start of packet
-                        packetWriter.Write((byte)87);
+                        packetWriter.Write((byte)PackageType.EVENT);
 
                         // Serialise event into byte packet
                         eventToDispatch.Serialise(packetWriter);
@@ -152,7 +152,7 @@ namespace Belvavio.Engine.Net
                     if (machine.Gamers.Count > 0)
                     {
                         // Start of packet
-                        packetWriter.Write((byte)87);
+                        packetWriter.Write((byte)PackageType.EVENT);
 
                         // Serialise event into byte packet
                         eventToDispatch.Serialise(packetWriter);

@@ -155,13 +155,12 @@ namespace Belvavio.Engine.Physics
             float multi = airFriction * s_deltaTime;
             ApplyFriction(ref velocity, multi);
 
-            // Despite the name this is the plain length, not the squared length, so it compares
-            // directly against maxVelocity.
-            float velLengthSqrd = velocity.Length();
+            // The plain length, so it compares directly against maxVelocity.
+            float speed = velocity.Length();
 
             // Clamps speed to maxVelocity while keeping direction; Normalize is safe here because
             // the length is above maxVelocity and so nonzero.
-            if (velLengthSqrd > maxVelocity)
+            if (speed > maxVelocity)
             {
                 velocity.Normalize();
                 velocity *= maxVelocity;

@@ -384,7 +384,7 @@ namespace Belvavio.Engine.Physics {
             rotation.Z = dir.Z * sin;
             rotation.W = cos;
             // Create matrix with rotation
-            Vector3 threepart = Vector3.Zero;
+            Vector3 rotated = Vector3.Zero;
 
             float twoX = rotation.X + rotation.X;
             float twoY = rotation.Y + rotation.Y;
@@ -401,20 +401,20 @@ namespace Belvavio.Engine.Physics {
 
             // These lines apply the quaternion's rotation matrix to 'up' directly, avoiding
             // building a Matrix.
-            threepart.X = up.X * (1 - twoYY - twoZZ) + up.Y * (twoXY - twoWZ) + up.Z * (twoXZ + twoWY);   //Turns a 90 degree 'up' into a 'up' that will be useful
-            threepart.Y = up.X * (twoXY + twoWZ) + up.Y * (1 - twoXX - twoZZ) + up.Z * (twoYZ - twoWX);
-            threepart.Z = up.X * (twoXZ - twoWY) + up.Y * (twoYZ + twoWX) + up.Z * (1 - twoXX - twoYY);
+            rotated.X = up.X * (1 - twoYY - twoZZ) + up.Y * (twoXY - twoWZ) + up.Z * (twoXZ + twoWY);   //Turns a 90 degree 'up' into a 'up' that will be useful
+            rotated.Y = up.X * (twoXY + twoWZ) + up.Y * (1 - twoXX - twoZZ) + up.Z * (twoYZ - twoWX);
+            rotated.Z = up.X * (twoXZ - twoWY) + up.Y * (twoYZ + twoWX) + up.Z * (1 - twoXX - twoYY);
 
             // Rotate 'up'
             angle *= 0.5f;
             sin = (float)Math.Sin(angle);
             cos = (float)Math.Cos(angle);
-            rotation.X = threepart.X * sin;
-            rotation.Y = threepart.Y * sin;
-            rotation.Z = threepart.Z * sin;
+            rotation.X = rotated.X * sin;
+            rotation.Y = rotated.Y * sin;
+            rotation.Z = rotated.Z * sin;
             rotation.W = cos;
             // Create matrix with rotation
-            threepart = Vector3.Zero;
+            rotated = Vector3.Zero;
             twoX = rotation.X + rotation.X;
             twoY = rotation.Y + rotation.Y;
             twoZ = rotation.Z + rotation.Z;
@@ -427,11 +427,11 @@ namespace Belvavio.Engine.Physics {
             twoYY = twoY * rotation.Y;
             twoYZ = twoZ * rotation.Y;
             twoZZ = twoZ * rotation.Z;
-            threepart.X = dir.X * (1 - twoYY - twoZZ) + dir.Y * (twoXY - twoWZ) + dir.Z * (twoXZ + twoWY);
-            threepart.Y = dir.X * (twoXY + twoWZ) + dir.Y * (1 - twoXX - twoZZ) + dir.Z * (twoYZ - twoWX);
-            threepart.Z = dir.X * (twoXZ - twoWY) + dir.Y * (twoYZ + twoWX) + dir.Z * (1 - twoXX - twoYY);
+            rotated.X = dir.X * (1 - twoYY - twoZZ) + dir.Y * (twoXY - twoWZ) + dir.Z * (twoXZ + twoWY);
+            rotated.Y = dir.X * (twoXY + twoWZ) + dir.Y * (1 - twoXX - twoZZ) + dir.Z * (twoYZ - twoWX);
+            rotated.Z = dir.X * (twoXZ - twoWY) + dir.Y * (twoYZ + twoWX) + dir.Z * (1 - twoXX - twoYY);
 
-            return threepart;
+            return rotated;
         }
         #endregion Deviant
     }

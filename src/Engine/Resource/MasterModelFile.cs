@@ -36,7 +36,7 @@ namespace Belvavio.Engine.Resource {
             if (indexTable.ContainsKey(resource)) {
                 Resource r = indexTable[resource];
                 MemoryStream ms = new MemoryStream(data);
-                ms.Seek((long)r.Offset, SeekOrigin.Begin);
+                ms.Seek(r.Offset, SeekOrigin.Begin);
                 BinaryReader br = new BinaryReader(ms);
                 return br;
             }
@@ -47,7 +47,7 @@ namespace Belvavio.Engine.Resource {
             if (indexTable.ContainsKey(resource)) {
                 Resource r = indexTable[resource];
                 MemoryStream ms = new MemoryStream(data);
-                ms.Seek((long)r.Offset, SeekOrigin.Begin);
+                ms.Seek(r.Offset, SeekOrigin.Begin);
                 BinaryReader br = new BinaryReader(ms);
                 return br;
             } else {
@@ -166,7 +166,7 @@ namespace Belvavio.Engine.Resource {
                 bwHeader.Write((int)file_types_list[i]);
                 // The offset is the data section size before this file, i.e. relative to the data
                 // section and not the whole file.
-                bwHeader.Write((long)data.Length);
+                bwHeader.Write(data.Length);
                 bwHeader.Write(file_compiled_list[i].Length);
                 bwData.Write(file_compiled_list[i], 0, file_compiled_list[i].Length);
             }
@@ -175,12 +175,12 @@ namespace Belvavio.Engine.Resource {
             long headerLength = 12 + header.Length;
 
             FileStream fileOut = File.Create(output);
-            BinaryWriter brOut = new BinaryWriter(fileOut);
-            brOut.Write(file_compiled_list.Count);
-            brOut.Write(headerLength);
-            brOut.Write(header.ToArray());
-            brOut.Write(data.ToArray());
-            brOut.Close();
+            BinaryWriter bwOut = new BinaryWriter(fileOut);
+            bwOut.Write(file_compiled_list.Count);
+            bwOut.Write(headerLength);
+            bwOut.Write(header.ToArray());
+            bwOut.Write(data.ToArray());
+            bwOut.Close();
             bwHeader.Close();
             bwData.Close();
             fileOut.Close();
@@ -207,7 +207,7 @@ namespace Belvavio.Engine.Resource {
                 long offset = brIn.ReadInt64();
                 int length = brIn.ReadInt32();
 
-                Resource r = new Resource(t, (long)offset, (long)length, fullpath);
+                Resource r = new Resource(t, offset, (long)length, fullpath);
                 lookuptable.Add(i, r);
                 indexTable.Add(resourcename, r);
             }

@@ -64,9 +64,9 @@ namespace Belvavio.Engine.Graphics.SFX
             System.Reflection.Assembly a = System.Reflection.Assembly.GetExecutingAssembly();
             Type t = a.GetType(type);
 
-            SFXEmitterBinder sfxee = (SFXEmitterBinder)Activator.CreateInstance(t);
-            sfxee.DeSerialise(br);
-            return sfxee;
+            SFXEmitterBinder binder = (SFXEmitterBinder)Activator.CreateInstance(t);
+            binder.DeSerialise(br);
+            return binder;
         }
     }
 

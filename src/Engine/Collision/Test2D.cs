@@ -198,7 +198,7 @@ namespace Belvavio.Engine.Collision
             float k = ellipse.Center.Z;
 
             // A near-vertical line gets a tiny X so the slope m stays finite.
-            if ((float)Math.Abs(lineDir.X) < 0.0001)
+            if (Math.Abs(lineDir.X) < 0.0001)
             {
                 //Prevent 0 div
                 lineDir.X = 0.0001f;
@@ -275,7 +275,7 @@ namespace Belvavio.Engine.Collision
             float h = ellipse.Center.X;
             float k = ellipse.Center.Z;
 
-            if ((float)Math.Abs(lineDir.X) < 0.0001)
+            if (Math.Abs(lineDir.X) < 0.0001)
             {
                 //Prevent 0 div
                 lineDir.X = 0.0001f;
@@ -339,7 +339,7 @@ namespace Belvavio.Engine.Collision
 
             float m = 0;
             // A near-vertical line gets a tiny X, as in the other overloads, so m stays finite.
-            if ((float)Math.Abs(lineDir.X) < 0.0001f) lineDir.X = 0.0001f;
+            if (Math.Abs(lineDir.X) < 0.0001f) lineDir.X = 0.0001f;
             m = lineDir.Y / lineDir.X;
             float t = linePos.Y - m * linePos.X;
 

@@ -124,10 +124,10 @@ namespace Belvavio.Engine.Core
             // Both times are packed as half floats, which keeps about three significant digits;
             // large times lose precision.
             HalfSingle conv = new HalfSingle();
-            conv.PackedValue = (ushort)reader.ReadUInt16();
+            conv.PackedValue = reader.ReadUInt16();
             header.TimeOfCreation = conv.ToSingle();
             conv = new HalfSingle();
-            conv.PackedValue = (ushort)reader.ReadUInt16();
+            conv.PackedValue = reader.ReadUInt16();
             header.Delay = conv.ToSingle();
             return header;
         }

@@ -59,10 +59,10 @@ namespace Belvavio.Engine.Core {
             writer.Write((Byte)this.Target);
 
             // Times are sent as 16-bit half floats, losing precision on larger values.
-            HalfSingle packedFloat = new HalfSingle((float)this.TimeOfCreation);
+            HalfSingle packedFloat = new HalfSingle(this.TimeOfCreation);
             writer.Write(packedFloat.PackedValue);
 
-            packedFloat = new HalfSingle((float)this.Delay);
+            packedFloat = new HalfSingle(this.Delay);
             writer.Write(packedFloat.PackedValue);
         }
     }

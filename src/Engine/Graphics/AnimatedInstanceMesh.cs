@@ -332,8 +332,7 @@ namespace Belvavio.Engine.Graphics
             bones[0].Children[0] = bones[1];
             bones[0].Children[1] = bones[2];
 
-            AnimatedInstanceMesh test = new AnimatedInstanceMesh(shader, part.VertexElements, vertexBuffer, indexBuffer, part.VertexStride, usage, bones);
-            return test;
+            return new AnimatedInstanceMesh(shader, part.VertexElements, vertexBuffer, indexBuffer, part.VertexStride, usage, bones);
         }
 
         public void SetAnimation(string animation, TrackMode mode)

@@ -35,7 +35,7 @@ namespace Belvavio.Engine.Graphics {
 		public float Angle { get { return angle; } set { angle = value; } }
 		public float Radius { get { return radius; } set { radius = value; } }
 
-		private float angle = (float)MathHelper.Pi;
+		private float angle = MathHelper.Pi;
 		protected float radius = 1;
 		private bool solid;
 

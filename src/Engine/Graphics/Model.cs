@@ -71,7 +71,7 @@ namespace Belvavio.Engine.Graphics {
             }
 
 
-            writer.Write((Int32)obbList.Count);
+            writer.Write(obbList.Count);
             foreach (CollisionBox coll in obbList) {
                 coll.Serialise(writer);
             }

@@ -153,7 +153,7 @@ namespace Belvavio.Engine.Graphics {
 			shader.Effect.CurrentTechnique = shader.Effect.Techniques[0];
 
 			// set the number of verts for use by shader
-			shader.Effect.Parameters["VertexCount"].SetValue((int)numVertices);
+			shader.Effect.Parameters["VertexCount"].SetValue(numVertices);
 
 			// determine how many instances we can draw in a single function
 			maxInstances = 65535 / numVertices;

@@ -27,7 +27,7 @@ namespace Belvavio.Engine.Graphics
 
         public override void Begin()
         {
-            trailEffect.Parameters["Time"].SetValue((float)SceneObject.TotalTimeSeconds);
+            trailEffect.Parameters["Time"].SetValue(SceneObject.TotalTimeSeconds);
         }
 
         public override void End()

@@ -207,7 +207,7 @@ namespace Belvavio.Engine.Gui
 					{
 						case TextAlignment.CENTER:
 							// Centring pads each line by half the difference from the widest line.
-							currentPixel.X = (length - (float)Font.MeasureString(lines[line]).X) * 0.5f * scale.X; //Add the offset to the line
+							currentPixel.X = (length - Font.MeasureString(lines[line]).X) * 0.5f * scale.X; //Add the offset to the line
 							break;
 						case TextAlignment.LEFT:
 						default:

@@ -85,7 +85,7 @@ namespace Belvavio.Engine.Collision
             bw.Write(id);
              // A value of -1 marks a box with no bone. DeSerialise leaves the bone null for any
              // negative index.
-             if (bone != null) bw.Write(bone.Index); else bw.Write((int)-1);
+             if (bone != null) bw.Write(bone.Index); else bw.Write(-1);
              MatrixWriter.Write(bw, ref Offset);
              Vector3 bounds = Obb.Bounds;
              VectorWriter.Write3(bw, ref bounds);
@@ -135,7 +135,7 @@ namespace Belvavio.Engine.Collision
                 ulong file = br.ReadUInt64();
                 // This value is the file format marker. Any other value returns null rather than
                 // throwing.
-                if (file != 20071120)
+                if (file != Model.BinVersion.BIN_IMPORT_VERSION_COLLISION)
                     return null;
                 int count = br.ReadInt32();
                 // A count that does not match the data ends with EndOfStreamException while
@@ -164,7 +164,7 @@ namespace Belvavio.Engine.Collision
                     using (BinaryReader br = new BinaryReader(ms))
                     {
                         ulong file = br.ReadUInt64();
-                        if (file != 20071120)
+                        if (file != Model.BinVersion.BIN_IMPORT_VERSION_COLLISION)
                             return null;
                         int count = br.ReadInt32();
                         List<CollisionBox> BGCollisions = new List<CollisionBox>(count);

@@ -179,7 +179,7 @@ namespace Belvavio.Engine.Graphics
                  ulong header = br.ReadUInt64();
                 // Files whose first 8 bytes do not match this value are rejected with null, not an
                 // exception.
-                if (header != 20071204)
+                if (header != Model.BinVersion.BIN_IMPORT_VERSION_ANIM)
                     return null;
 
                 int collections = br.ReadInt32();
@@ -226,7 +226,7 @@ namespace Belvavio.Engine.Graphics
             MemoryStream ms = new MemoryStream(data, false);
             BinaryReader br = new BinaryReader(ms);
             ulong header = br.ReadUInt64();
-            if (header != 20071204)
+            if (header != Model.BinVersion.BIN_IMPORT_VERSION_ANIM)
                 return null;
 
             int collections = br.ReadInt32();

@@ -98,14 +98,14 @@ namespace Belvavio.Engine.Graphics
             }
             else
             {
-                bw.Write((int)0);
+                bw.Write(0);
             }
 
             if (writeAnimation)
             {
                 if (animations == null)
                 {
-                    bw.Write((int)0);
+                    bw.Write(0);
                     return;
                 }
                 bw.Write(animations.Count);
@@ -259,7 +259,7 @@ namespace Belvavio.Engine.Graphics
             using (BinaryReader br = Resource.MasterModelFile.GetResource(resource))
             {
                 UInt64 check = br.ReadUInt64();
-                if(check != 200710312ul)
+                if(check != Model.BinVersion.BIN_IMPORT_VERSION_BONE)
                     return null;
 
                 int count = br.ReadInt32();
@@ -291,7 +291,7 @@ namespace Belvavio.Engine.Graphics
             BinaryReader br = new BinaryReader(ms);
 
             UInt64 check = br.ReadUInt64();
-            if (check != 200710312ul)
+            if (check != Model.BinVersion.BIN_IMPORT_VERSION_BONE)
                 return null;
 
             int count = br.ReadInt32();

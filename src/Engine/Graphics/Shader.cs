@@ -297,7 +297,7 @@ namespace Belvavio.Engine.Graphics
                         break;
                     }
                     case AutoParam.TIME: {
-                        param.SetValue((float)SceneObject.TotalTimeSeconds);
+                        param.SetValue(SceneObject.TotalTimeSeconds);
                         break;
                     }
                     case AutoParam.SIN_TIME: {
@@ -350,7 +350,7 @@ namespace Belvavio.Engine.Graphics
                         break;
                     }
                     case AutoParam.TIME: {
-                        param.SetValue((float)SceneObject.TotalTimeSeconds);
+                        param.SetValue(SceneObject.TotalTimeSeconds);
                         break;
                     }
                     case AutoParam.SIN_TIME: {
@@ -573,7 +573,7 @@ namespace Belvavio.Engine.Graphics
                 // The stream must open with this exact 64-bit header value; any other value
                 // returns null rather than throwing, so callers must check for null before using
                 // the list.
-                if (check != 200710312ul) return null;
+                if (check != Model.BinVersion.BIN_IMPORT_VERSION_MATERIAL) return null;
 
                 int shadersLength = br.ReadInt32();
 
@@ -603,7 +603,7 @@ namespace Belvavio.Engine.Graphics
             ulong check = br.ReadUInt64();
             // The same header check as the resource reader; a mismatch returns null, and the
             // header is followed by an Int32 shader count.
-            if (check != 200710312ul) return null;
+            if (check != Model.BinVersion.BIN_IMPORT_VERSION_MATERIAL) return null;
 
             int shadersLength = br.ReadInt32();
 

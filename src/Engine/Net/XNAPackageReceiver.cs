@@ -85,7 +85,7 @@ namespace Belvavio.Engine.Net
                         byte header = this.packetReader.ReadByte();
                         // Header byte 87 marks a serialised game event; any other value starts raw
                         // data.
-                        if (header == 87)
+                        if (header == (byte)PackageType.EVENT)
                         {
                             Event evt = EventFactory.Construct(this.packetReader);
                             // The event is posted before its Sender is set, so anything that reads
@@ -103,7 +103,7 @@ namespace Belvavio.Engine.Net
                             buffer.Add(header);
                             // The header byte is kept and the rest of the packet is appended, so
                             // each buffer holds whole packets back to back.
-                            buffer.AddRange(this.packetReader.ReadBytes(this.packetReader.Length - ((int)this.packetReader.Position)));
+                            buffer.AddRange(this.packetReader.ReadBytes(this.packetReader.Length - this.packetReader.Position));
                         }
                     }
                 }
@@ -128,7 +128,7 @@ namespace Belvavio.Engine.Net
                     if ((sender != null) && !sender.IsLocal)
                     {
                         byte header = this.packetReader.ReadByte();
-                        if (header == 87)
+                        if (header == (byte)PackageType.EVENT)
                         {
                             Event evt = EventFactory.Construct(this.packetReader);
                             EventHeader eventHeader = evt.Header;
@@ -142,7 +142,7 @@ namespace Belvavio.Engine.Net
                         {
                             List<byte> buffer = this.dataDictionary[sender];
                             buffer.Add(header);
-                            buffer.AddRange(this.packetReader.ReadBytes(this.packetReader.Length - ((int)this.packetReader.Position)));
+                            buffer.AddRange(this.packetReader.ReadBytes(this.packetReader.Length - this.packetReader.Position));
                         }
                     }
                 }
@@ -166,7 +166,7 @@ namespace Belvavio.Engine.Net
                     if ((sender != null) && !sender.IsLocal)
                     {
                         byte header = this.packetReader.ReadByte();
-                        if (header == 87)
+                        if (header == (byte)PackageType.EVENT)
                         {
                             Event evt = EventFactory.ConstructNoDeserialise(this.packetReader);
                             EventHeader eventHeader = evt.Header;
@@ -178,7 +178,7 @@ namespace Belvavio.Engine.Net
                         {
                             List<byte> buffer = this.dataDictionary[sender];
                             buffer.Add(header);
-                            buffer.AddRange(this.packetReader.ReadBytes(this.packetReader.Length - ((int)this.packetReader.Position)));
+                            buffer.AddRange(this.packetReader.ReadBytes(this.packetReader.Length - this.packetReader.Position));
                         }
                     }
                 }

@@ -135,12 +135,12 @@ namespace Belvavio.Hammerball
 
         public static void Kill(int soundId)
         {
-            SoundEmitter newEmitter = null;
-            if (activeEmittersDic.TryGetValue(soundId, out newEmitter))
+            SoundEmitter soundEmitter = null;
+            if (activeEmittersDic.TryGetValue(soundId, out soundEmitter))
             {
-                if (newEmitter.Cue.IsPlaying)
+                if (soundEmitter.Cue.IsPlaying)
                 {
-                    newEmitter.Cue.Stop(AudioStopOptions.Immediate);
+                    soundEmitter.Cue.Stop(AudioStopOptions.Immediate);
                 }
             }
         }

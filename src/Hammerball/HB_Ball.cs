@@ -52,7 +52,7 @@ namespace Belvavio.Hammerball
         #region Private
 
         private Vector3 LastFramePos = Vector3.Zero;
-        private float TempForce;
+        private float SpeedSquared;
 
         private float AlleyOopTimer;
 
@@ -236,10 +236,10 @@ namespace Belvavio.Hammerball
 
             #region Ball Rotation and ArrowGUI
 
-            TempForce = Velocity.LengthSquared();
-            if (TempForce > 0.1 && !HB_Rules.Instance.Pause)
+            SpeedSquared = Velocity.LengthSquared();
+            if (SpeedSquared > 0.1 && !HB_Rules.Instance.Pause)
             {
-                if (TempForce > 1)
+                if (SpeedSquared > 1)
                 {
                     // Rolling angle is arc length over radius. LastFramePos refreshes only every
                     // few frames, so the distance spans several frames while Rotate runs each

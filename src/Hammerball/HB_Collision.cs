@@ -30,7 +30,7 @@ namespace Belvavio.Hammerball
         Vector3 Point = Vector3.Zero;
         Vector3 WallNormal = Vector3.Zero;
         Vector3 FocalToBall = Vector3.Zero;
-        Vector3 BallGoalDistance = Vector3.Zero;
+        Vector3 BallGoalNormal = Vector3.Zero;
         Vector3 BallFocalToGoal = Vector3.Zero;
         Vector3 BallLaunchImpulse = Vector3.Zero;
         Vector3 CollisionNormal = Vector3.Zero;
@@ -43,7 +43,7 @@ namespace Belvavio.Hammerball
 
         // Flags
         private Boolean BallInGoal;
-        private bool TemporaryBool;  // Used to make sure the player is killed only once.
+        private bool chargedKillDone;  // Used to make sure the player is killed only once.
         private bool BallGoalBounceBool;
         private Boolean BallOnHold;
         private Boolean BallLaunched;
@@ -208,12 +208,12 @@ namespace Belvavio.Hammerball
                         else
                             ClosestIndex = 1;
                     }
-                    Vector3 Xaa = Ball.Position;
-                    Xaa.Normalize();
+                    Vector3 ballDirection = Ball.Position;
+                    ballDirection.Normalize();
                     float y = Ball.Position.Y;
                     // The ball is placed 0.1 inside its radius so that next frame's test does not
                     // immediately report it out of bounds again.
-                    Ball.Position = Iter[ClosestIndex] - (Xaa * (Ball.Radius + 0.1f));
+                    Ball.Position = Iter[ClosestIndex] - (ballDirection * (Ball.Radius + 0.1f));
                     // The height is restored because the normalized direction includes Y and would
                     // otherwise shift the ball vertically.
                     Ball.Position.Y = y;
@@ -271,10 +271,10 @@ namespace Belvavio.Hammerball
                         else
                             ClosestIndex = 1;
                     }
-                    Vector3 Xaa = Ball.Position;
-                    Xaa.Normalize();
+                    Vector3 ballDirection = Ball.Position;
+                    ballDirection.Normalize();
                     float y = Ball.Position.Y;
-                    Ball.Position = Iter[ClosestIndex] - (Xaa * (Ball.Radius + 0.1f));
+                    Ball.Position = Iter[ClosestIndex] - (ballDirection * (Ball.Radius + 0.1f));
                     Ball.Position.Y = y;
                 }
 
@@ -313,13 +313,13 @@ namespace Belvavio.Hammerball
                         Ball.LastEffect != BallEffectEnum.CHARGED_ALLEYOOP)
                     {
                         Ball.PickUp(Player1);
-                        TemporaryBool = false;
+                        chargedKillDone = false;
                     }
                     else if ((Ball.LastEffect == BallEffectEnum.CHARGED_SHOT || Ball.LastEffect == BallEffectEnum.CHARGED_ALLEYOOP || Ball.LastEffect == BallEffectEnum.MIRROR_SHOT) && Player1 != Ball.LastOwner)
                     {
-                        // TemporaryBool blocks further kills until the ball is picked up normally
+                        // chargedKillDone blocks further kills until the ball is picked up normally
                         // again, so one charged ball kills at most one player.
-                        if (!TemporaryBool)
+                        if (!chargedKillDone)
                         {
                             // The victim is turned to face where the ball came from.
                             Player1.Direction = new Vector3(-Ball.Velocity.X, 0.0f, -Ball.Velocity.Z);
@@ -395,7 +395,7 @@ namespace Belvavio.Hammerball
                             Ball.Velocity = Vector3.Zero;
                             Ball.ApplyImpulse(-Hit);
 
-                            TemporaryBool = true;
+                            chargedKillDone = true;
                         }
                     }
                 }
@@ -410,7 +410,7 @@ namespace Belvavio.Hammerball
             {
                 // A negative radius makes the test true only when the whole ball is inside the
                 // goal ellipse. A false result means the ball is contained.
-                BallInGoal = !HB_CircleEllipse(Ball.Position, -Ball.Radius, Goal.GoalElipse, out BallGoalDistance);
+                BallInGoal = !HB_CircleEllipse(Ball.Position, -Ball.Radius, Goal.GoalElipse, out BallGoalNormal);
                 BallInGoal &= Ball.WorldPosition.Y < 2.5f;
                 ballInAnyGoal |= BallInGoal;
 
@@ -422,10 +422,10 @@ namespace Belvavio.Hammerball
                     else
                         BallFocalToGoal -= Goal.GoalElipse.FocusPoint2;
 
-                    float BallFocalToGoalDir = BallFocalToGoal.Length();
+                    float BallFocalToGoalLength = BallFocalToGoal.Length();
                     // The ball must sit more than 0.05 from the nearer focus. Scored and
                     // BallPresent prevent the same goal scoring twice.
-                    if (BallFocalToGoalDir > 0.05f && !Goal.Scored && !Goal.BallPresent && Ball.WorldPosition.Y < 2.0f)
+                    if (BallFocalToGoalLength > 0.05f && !Goal.Scored && !Goal.BallPresent && Ball.WorldPosition.Y < 2.0f)
                     {
                         Ball.Velocity = Vector3.Zero;
                         Goal.Score();
@@ -459,7 +459,7 @@ namespace Belvavio.Hammerball
                     Ball.Position = Goal.GoalElipse.Center + goalCollisionNormal * (Ball.Radius + 0.1f);
                     Ball.Position.Y = temp;
 
-                    Vector3 Bounce = Vector3.Reflect(Ball.Velocity, BallGoalDistance);
+                    Vector3 Bounce = Vector3.Reflect(Ball.Velocity, BallGoalNormal);
                     // The non-scoring bounce simply reverses and halves the horizontal velocity.
                     // Bounce is computed but never applied.
                     Ball.Velocity.X = -Ball.Velocity.X * 0.5f;

@@ -422,28 +422,28 @@ namespace Belvavio.Hammerball
             // Crowd cues pause during a pause but keep playing during the start countdown.
             if (HB_Rules.Instance.Pause && !HB_Rules.Instance.StartCountDown)
             {
-                Cue prev = stateSoundLibrary[(int)currentState];
-                if (prev.IsPlaying)
+                Cue cue = stateSoundLibrary[(int)currentState];
+                if (cue.IsPlaying)
                 {
-                    prev.Pause();
+                    cue.Pause();
                 }
-                prev = stateSoundLibrary[(int)previousState];
-                if (prev.IsPlaying)
+                cue = stateSoundLibrary[(int)previousState];
+                if (cue.IsPlaying)
                 {
-                    prev.Pause();
+                    cue.Pause();
                 }
             }
             else
             {
-                Cue prev = stateSoundLibrary[(int)currentState];
-                if (prev.IsPaused)
+                Cue cue = stateSoundLibrary[(int)currentState];
+                if (cue.IsPaused)
                 {
-                    prev.Resume();
+                    cue.Resume();
                 }
-                prev = stateSoundLibrary[(int)previousState];
-                if (prev.IsPaused)
+                cue = stateSoundLibrary[(int)previousState];
+                if (cue.IsPaused)
                 {
-                    prev.Resume();
+                    cue.Resume();
                 }
             }
 

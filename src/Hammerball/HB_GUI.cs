@@ -95,8 +95,8 @@ namespace Belvavio.Hammerball
 
         public void ChangeLabel(string rootPanel, string splashName, string child, string newValue)
         {
-            Label shade = (Label)HudGui.Root[rootPanel].GetChild(splashName).GetChild(child);
-            shade.Text = newValue;
+            Label label = (Label)HudGui.Root[rootPanel].GetChild(splashName).GetChild(child);
+            label.Text = newValue;
         }
 
         public void ChangeLabel(string rootPanel, string splashName, string newValue)

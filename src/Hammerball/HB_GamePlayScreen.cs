@@ -152,7 +152,7 @@ namespace Belvavio.Hammerball
             HB_Crowd.Update(dt);
 
             // Unscaled step for crowd, start cheer and countdown; the scaled one drives gameplay.
-            float shortdt = dt;
+            float unscaledDt = dt;
             dt *= HB_Rules.Instance.DeltaModifier;
             // The scene updates unless both the pause and controls panels are enabled; otherwise
             // it is frozen with a zero step.
@@ -161,7 +161,7 @@ namespace Belvavio.Hammerball
             {
                 if (StartCheerTimer >= 0)
                 {
-                    StartCheerTimer -= shortdt;
+                    StartCheerTimer -= unscaledDt;
                 }
                 else if (StartCheerTimer < 0 && !StartCheer)
                 {
@@ -175,7 +175,7 @@ namespace Belvavio.Hammerball
                 if (HB_Rules.Instance.StartCountDown)
                 {
                     // During the countdown the scene runs with the unmodified time step
-                    SceneManager.Instance.Update(shortdt);
+                    SceneManager.Instance.Update(unscaledDt);
                 }
                 else  //Else, update Scene elements with the modified time step
                     SceneManager.Instance.Update(dt);

@@ -137,54 +137,54 @@ namespace Belvavio.Hammerball
         /// <summary>
         /// Every branch stores the same value, so this always adds or replaces the entry.
         /// </summary>
-        public static void SetItemInfo(ItemBinding itemName, float scale, Vector3 offset, Quaternion rotation)
+        public static void SetItemInfo(ItemBinding binding, float scale, Vector3 offset, Quaternion rotation)
         {
-            if (itemInfoTable.ContainsKey(itemName))
+            if (itemInfoTable.ContainsKey(binding))
             {
-                if (itemInfoTable.ContainsKey(itemName))
-                    itemInfoTable[itemName] = new ItemInfo(scale, offset, rotation);
+                if (itemInfoTable.ContainsKey(binding))
+                    itemInfoTable[binding] = new ItemInfo(scale, offset, rotation);
                 else
-                    itemInfoTable[itemName] = new ItemInfo(scale, offset, rotation);
+                    itemInfoTable[binding] = new ItemInfo(scale, offset, rotation);
             }
             else
-                itemInfoTable[itemName] = new ItemInfo(scale, offset, rotation);
+                itemInfoTable[binding] = new ItemInfo(scale, offset, rotation);
         }
         /// <summary>
         /// A new binding gets the six default bones first, so overriding one slot keeps the other
         /// defaults.
         /// </summary>
-        public static void SetAttatchBone(ItemBinding itemName, int itemSlot, string boneName)
+        public static void SetAttatchBone(ItemBinding binding, int itemSlot, string boneName)
         {
-            if (!itemBoneTable.ContainsKey(itemName))
+            if (!itemBoneTable.ContainsKey(binding))
             {
-                itemBoneTable[itemName] = new string[6];
-                itemBoneTable[itemName][(int)HB_PlayerModel.BONE_LEFT_WEAPON_ATTACH] = "l_weapon_rotate";
-                itemBoneTable[itemName][(int)HB_PlayerModel.BONE_RIGHT_WEAPON_ATTACH] = "r_weapon_rotate";
-                itemBoneTable[itemName][(int)HB_PlayerModel.BONE_LEFT_SHOULDER] = "l_collar";
-                itemBoneTable[itemName][(int)HB_PlayerModel.BONE_RIGHT_SHOULDER] = "r_collar";
-                itemBoneTable[itemName][(int)HB_PlayerModel.BONE_HEAD] = "head";
-                itemBoneTable[itemName][(int)HB_PlayerModel.BONE_ROOT] = "spine";
-                itemBoneTable[itemName][itemSlot] = boneName;
+                itemBoneTable[binding] = new string[(int)HB_PlayerModel.BONE_LENGTH];
+                itemBoneTable[binding][(int)HB_PlayerModel.BONE_LEFT_WEAPON_ATTACH] = "l_weapon_rotate";
+                itemBoneTable[binding][(int)HB_PlayerModel.BONE_RIGHT_WEAPON_ATTACH] = "r_weapon_rotate";
+                itemBoneTable[binding][(int)HB_PlayerModel.BONE_LEFT_SHOULDER] = "l_collar";
+                itemBoneTable[binding][(int)HB_PlayerModel.BONE_RIGHT_SHOULDER] = "r_collar";
+                itemBoneTable[binding][(int)HB_PlayerModel.BONE_HEAD] = "head";
+                itemBoneTable[binding][(int)HB_PlayerModel.BONE_ROOT] = "spine";
+                itemBoneTable[binding][itemSlot] = boneName;
             }
             else
-                itemBoneTable[itemName][itemSlot] = boneName;
+                itemBoneTable[binding][itemSlot] = boneName;
         }
-        public static ItemBinding GetItem(ItemSlot eqType, int id)
+        public static ItemBinding GetItem(ItemSlot slot, int id)
         {
-            return itemTable[(int)eqType][id];
+            return itemTable[(int)slot][id];
         }
-        public static void AddItem(ItemSlot eqType, ItemBinding item)
+        public static void AddItem(ItemSlot slot, ItemBinding item)
         {
-            itemTable[(int)eqType].Add(item);
+            itemTable[(int)slot].Add(item);
         }
         /// <summary>
         /// Removes by value, so the first equal binding in the list goes, which may be an earlier
         /// duplicate rather than the one at id.
         /// </summary>
-        public static void Remove(ItemSlot eqType, int id)
+        public static void Remove(ItemSlot slot, int id)
         {
-            ItemBinding item = itemTable[(int)eqType][id];
-            itemTable[(int)eqType].Remove(item);
+            ItemBinding item = itemTable[(int)slot][id];
+            itemTable[(int)slot].Remove(item);
         }
 
         public static void ClearItemInfo(ItemBinding item)
@@ -265,7 +265,7 @@ namespace Belvavio.Hammerball
                 bones = itemBoneTable[bind];
             else
             {
-                bones = new string[6];
+                bones = new string[(int)HB_PlayerModel.BONE_LENGTH];
                 bones[(int)HB_PlayerModel.BONE_LEFT_WEAPON_ATTACH] = "l_weapon_rotate";
                 bones[(int)HB_PlayerModel.BONE_RIGHT_WEAPON_ATTACH] = "r_weapon_rotate";
                 bones[(int)HB_PlayerModel.BONE_LEFT_SHOULDER] = "l_collar";
@@ -383,14 +383,14 @@ namespace Belvavio.Hammerball
         /// </summary>
         public static void ParseItemFile(string filename)
         {
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < (int)ItemSlot.COUNT; i++)
                 itemTable[i] = new List<ItemBinding>();
 
             FileStream fs = File.OpenRead(filename);
             BinaryReader reader = new BinaryReader(fs);
 
             // The outer index is the slot, so records must be in slot order.
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < (int)ItemSlot.COUNT; i++)
             {
                 int assetLength = reader.ReadInt32();
                 for (int j = 0; j < assetLength; j++)
@@ -419,7 +419,7 @@ namespace Belvavio.Hammerball
         {
             using (BinaryReader reader = MasterModelFile.GetResource(resource))
             {
-                for (int i = 0; i < 6; i++)
+                for (int i = 0; i < (int)ItemSlot.COUNT; i++)
                 {
                     int assetLength = reader.ReadInt32();
                     itemTable[i] = new List<ItemBinding>(assetLength);
@@ -452,7 +452,7 @@ namespace Belvavio.Hammerball
             BinaryWriter writer = new BinaryWriter(fs);
 
 
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < (int)ItemSlot.COUNT; ++i)
             {
                 // A slot with no list is written as count zero, keeping all six sections present
                 // for the reader.
@@ -508,10 +508,10 @@ namespace Belvavio.Hammerball
                 writer.Write((int)pair.Key.Slot);
 
                 writer.Write(pair.Value.Scale);
-                Vector3 uw = pair.Value.Offset;
-                Quaternion rw = pair.Value.Rotation;
-                VectorWriter.Write3(writer, ref uw);
-                QuaternionWriter.Write(writer, ref rw);
+                Vector3 offset = pair.Value.Offset;
+                Quaternion rotation = pair.Value.Rotation;
+                VectorWriter.Write3(writer, ref offset);
+                QuaternionWriter.Write(writer, ref rotation);
             }
 
             writer.Close();

@@ -38,7 +38,7 @@ namespace Belvavio.Hammerball
 			if (!this.resourceLoadingComplete == true)
 			{
                 int taskId = 0;
-                this.loadingThread.AddTask(new ThreadTask(new ThreadTaskDelegate(AllStuff), new TaskFinishedDelegate(this.TaskComplete), taskId++));
+                this.loadingThread.AddTask(new ThreadTask(new ThreadTaskDelegate(AddScreens), new TaskFinishedDelegate(this.TaskComplete), taskId++));
                 this.numTasks = taskId;
 			}
                 this.LoadingGui.Root.OnFocus();
@@ -56,7 +56,7 @@ namespace Belvavio.Hammerball
             if (Percentage >= 1f) { lock (this) { resourceLoadingComplete = true; } }
         }
 
-		private void AllStuff()
+		private void AddScreens()
 		{
             ScreenManager.AddScreen(new HB_GamePlayScreen());
             ScreenManager.AddScreen(new HB_StatisticsScreen());

@@ -27,7 +27,7 @@ namespace Belvavio.Hammerball
 		private List<string> NameIndex = new List<string>();
 		private List<Vector2> PortraitIndex = new List<Vector2>();
 		
-        private float anotherHack;
+        private float timeSinceActivate;
 
 		private int PortraitIndexRed = 0;
 		private int PortraitIndexBlue = 0;
@@ -233,7 +233,7 @@ namespace Belvavio.Hammerball
 		/// </summary>
 		public override void Activate()
 		{
-            anotherHack = 0;
+            timeSinceActivate = 0;
 
             // On the very first start the press-start screen is shown. Afterwards the menu opens
             // directly. Deactivate clears FirstStart.
@@ -607,9 +607,7 @@ namespace Belvavio.Hammerball
 
             // dt is this frame's elapsed seconds scaled by DeltaModifier. At 60 fps with a
             // modifier of 0.5, 0.0167 s becomes about 0.0083 s.
-            float totalTime = 0.0f, dt = 0.0f;            
-            totalTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-            dt = totalTime;
+            float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
             dt *= HB_Rules.Instance.DeltaModifier;
 
             // Main, setup, team and start screens advance on the scaled dt. Options and credits
@@ -1187,7 +1185,7 @@ namespace Belvavio.Hammerball
 
                 // 12 characters exist; the trial offers only the first 2. Indexes wrap within that
                 // range.
-                int MaxNumberOfCharacters = 12;
+                int MaxNumberOfCharacters = (int)CharacterType.COUNT;
                 if (Guide.IsTrialMode == true)
                 {
                     MaxNumberOfCharacters = 2;
@@ -1459,9 +1457,7 @@ namespace Belvavio.Hammerball
             if (HB_Rules.Instance.GameStarted == false && HB_Rules.Instance.Pause == false)
             {
                 // Same scaled dt as in Update, recomputed from gameTime.
-                float totalSeconds = 0.0f, dt = 0.0f;
-                totalSeconds += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                dt = totalSeconds;
+                float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
                 dt *= HB_Rules.Instance.DeltaModifier;
 
                 Belvavio.Engine.Graphics.ParticleManager.Update();
@@ -1489,11 +1485,11 @@ namespace Belvavio.Hammerball
             
             // Accumulates draw time since Activate reset it to zero. The first 0.05 s after each
             // activation shows a black clear instead of the scene.
-            anotherHack += dt;
+            timeSinceActivate += dt;
 
             // Once past 0.05 s the scene renders on every frame until the next Activate resets the
             // counter.
-            if (anotherHack > 0.05f)
+            if (timeSinceActivate > 0.05f)
             {
                 DrawBackground(dt);
             }

@@ -17,7 +17,7 @@ namespace Belvavio.Hammerball
 
         private List<Attachment> attachments;
         private HB_PlayerBlueprint blueprint;
-        private Entity[] items = new Entity[6];
+        private Entity[] items = new Entity[(int)ItemSlot.COUNT];
 
         public float PLAYER_CIRCLE_RADIUS = 0.5f;
         public float PLAYER_MASS = 50f;
@@ -122,7 +122,7 @@ namespace Belvavio.Hammerball
         //Gamertage
         SignedInGamer gamer;
         string TrimmedGamerTag = string.Empty;
-        char[] GamerTagSlask = new char[10];
+        char[] GamerTagBuffer = new char[MaxGamerTagLength];
 
         //Multitrack
         public int MainTrack = 1; // don't touch
@@ -347,17 +347,17 @@ namespace Belvavio.Hammerball
             // Affector 0 is the plain charge effect. 1 is a smash charged to SmashModifier 1.59 or
             // more, and 2 is a pass charged to PassModifier.Y 0.7 or more. The pass check runs
             // second, so it decides the value if both hold.
-            byte num = 0;
+            byte affectorId = 0;
 
             if (FSM.CurrentState == HB_State_Charge_Up.Instance && SmashModifier >= 1.59f)
             {
-                num = 1;
+                affectorId = 1;
             }
             if (FSM.CurrentState == HB_State_Charge_Pass.Instance && PassModifier.Y >= 0.7f)
             {
-                num = 2;
+                affectorId = 2;
             }
-            ChargeEmitters[0].AffectorId = num;
+            ChargeEmitters[0].AffectorId = affectorId;
 
             // BallTimeout starts at 99 and only grows here. Whatever resets it lives elsewhere.
             BallTimeout += DeltaTimeSeconds;
@@ -534,9 +534,9 @@ namespace Belvavio.Hammerball
             base.Update();
         }
 
-        public void TookDamage(Entity attacker, int num)
+        public void TookDamage(Entity attacker, int hits)
         {
-            if (num == 0)
+            if (hits == 0)
             {
                 for (int i = 0; i < BloodEffects.Count; i++)
                 {
@@ -548,11 +548,11 @@ namespace Belvavio.Hammerball
             }
             else
             {
-                // num is capped at the number of slots, so asking for 8 hits with 5 slots fills 5.
-                // num 0 means fill every slot. A slot is replaced only while the effect group's
+                // hits is capped at the number of slots, so asking for 8 hits with 5 slots fills 5.
+                // hits 0 means fill every slot. A slot is replaced only while the effect group's
                 // stack still has entries.
-                num = Math.Min(BloodEffects.Count, num);
-                for (int i = 0; i < num; i++)
+                hits = Math.Min(BloodEffects.Count, hits);
+                for (int i = 0; i < hits; i++)
                 {
                     if (!bloodHitEffect.StackEmpty())
                     {
@@ -767,12 +767,12 @@ namespace Belvavio.Hammerball
                     // a 15 character tag is shown as 13 characters.
                     if (gamer.Gamertag.Length > MaxGamerTagLength)
                     {
-                        gamer.Gamertag.CopyTo(0, GamerTagSlask, 0, MaxGamerTagLength);
+                        gamer.Gamertag.CopyTo(0, GamerTagBuffer, 0, MaxGamerTagLength);
                         TrimmedGamerTag = string.Empty;
 
                         for (int i = 0; i < MaxGamerTagLength; i++)
                         {
-                            TrimmedGamerTag += GamerTagSlask[i];
+                            TrimmedGamerTag += GamerTagBuffer[i];
                         }
                         TrimmedGamerTag += "...";
                     }

@@ -91,20 +91,20 @@ namespace Belvavio.Hammerball
                         if (HB_GameManager.Instance.Ball.WorldPosition.Y < 10)
                         {
                             //If this player is the closest of the team to the ball
-                            bool isClearest = true;
+                            bool isClosest = true;
 
                             foreach (HB_Player TeamMate in curPlayer.TeamMates)
                             {
-                                // Ties keep isClearest true, so two equally close teammates can
+                                // Ties keep isClosest true, so two equally close teammates can
                                 // both chase.
                                 if (TeamMate != curPlayer &&
                                     Vector3.Distance(TeamMate.WorldPosition, HB_GameManager.Instance.Ball.WorldPosition) <
                                     Vector3.Distance(curPlayer.WorldPosition, HB_GameManager.Instance.Ball.WorldPosition))
                                 {
-                                    isClearest = false;
+                                    isClosest = false;
                                 }
                             }
-                            if (isClearest)
+                            if (isClosest)
                             {
                                 curPlayer.Direction = HB_GameManager.Instance.Ball.WorldPosition;
                                 // Chase distance is measured on the ground plane only, so a
@@ -161,7 +161,7 @@ namespace Belvavio.Hammerball
                             if (HB_HiveMind.Instance.Distance < 1)
                             {
                                 curPlayer.FSM.ChangeState(HB_State_Idle.Instance);
-                                if (isClearest)
+                                if (isClosest)
                                 {
                                     foreach (HB_Player enemyPlayer in HB_GameManager.Instance.PlayerList)
                                     {

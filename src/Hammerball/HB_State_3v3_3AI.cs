@@ -75,25 +75,25 @@ namespace Belvavio.Hammerball
 						// this and the height check further down, so no state change happens.
 						if (HB_GameManager.Instance.Ball.WorldPosition.Y < 10f)
 						{
-							// Flag stays true only for the teammate nearest the ball; the ties
+							// closest stays true only for the teammate nearest the ball; the ties
 							// favour p, so two equally near teammates can both chase.
-							bool Flag = true;
+							bool closest = true;
 							foreach (HB_Player team in p.TeamMates)
 							{
 								if (team == HB_GameManager.Instance.Ball.Owner)
 								{
-									Flag = false;
+									closest = false;
 									break;
 								}
 								if (team != p)
 								{
 									if (Vector3.Distance(team.WorldPosition, HB_GameManager.Instance.Ball.WorldPosition) < Vector3.Distance(p.WorldPosition, HB_GameManager.Instance.Ball.WorldPosition))
 									{
-										Flag = false;
+										closest = false;
 									}
 								}
 							}
-							if (Flag)
+							if (closest)
 							{
 								p.Direction = HB_GameManager.Instance.Ball.WorldPosition;
 								// Distance is flattened to the ground plane so a bouncing ball
@@ -140,7 +140,7 @@ namespace Belvavio.Hammerball
 									p.Direction = p.HomeRegion.Center;
 								}
 							}
-							if (!Flag)
+							if (!closest)
 							{
 								HB_HiveMind.Instance.Distance = Vector3.Distance(p.WorldPosition, p.HomeRegion.Center);
 								if (HB_HiveMind.Instance.Distance < 1f)
@@ -157,8 +157,8 @@ namespace Belvavio.Hammerball
 							// last touched it.
 							if (Vector3.Distance(HB_GameManager.Instance.Ball.WorldPosition, p.WorldPosition) < 2f && Vector3.Distance(p.HomeGoal.WorldPosition, p.WorldPosition) < 5f && !HB_GameManager.Instance.Ball.IsCarried)
 							{
-								double RandCheck = p.ActionRandomizer.NextDouble();
-								if (RandCheck < 0.25 && HB_GameManager.Instance.Ball.LastEffect != 0 && HB_GameManager.Instance.Ball.LastOwner.TeamAssociation != p.TeamAssociation)
+								double pushRoll = p.ActionRandomizer.NextDouble();
+								if (pushRoll < 0.25 && HB_GameManager.Instance.Ball.LastEffect != BallEffectEnum.NONE && HB_GameManager.Instance.Ball.LastOwner.TeamAssociation != p.TeamAssociation)
 								{
 									// The push only fires when the player stands on the side of
 									// the ball that sends it away from its own goal for that team
@@ -274,25 +274,25 @@ namespace Belvavio.Hammerball
 									p.FSM.ChangeState(HB_State_Shoot.Instance);
 								}
 							}
-							// The carrier itself always ends with Flag false here, because the
+							// The carrier itself always ends with closest false here, because the
 							// owner check breaks out of the loop when it reaches p.
-							bool Flag = true;
+							bool closest = true;
 							foreach (HB_Player teammate in p.TeamMates)
 							{
 								if (teammate == HB_GameManager.Instance.Ball.Owner)
 								{
-									Flag = false;
+									closest = false;
 									break;
 								}
 								if (teammate != p)
 								{
 									if (Vector3.Distance(teammate.WorldPosition, HB_GameManager.Instance.Ball.WorldPosition) < Vector3.Distance(p.WorldPosition, HB_GameManager.Instance.Ball.WorldPosition))
 									{
-										Flag = false;
+										closest = false;
 									}
 								}
 							}
-							if (Flag)
+							if (closest)
 							{
 								// Supporting runs choose the opposite vertical band to the
 								// carrier; a carrier at Z exactly 0 leaves the region unchanged.
@@ -349,34 +349,34 @@ namespace Belvavio.Hammerball
 						}
 						else if (HB_GameManager.Instance.Ball.Owner is HB_Player && ((HB_Player)HB_GameManager.Instance.Ball.Owner).TeamAssociation != p.TeamAssociation)
 						{
-							bool Flag = true;
+							bool closest = true;
 							foreach (HB_Player s in p.TeamMates)
 							{
 								if (s == HB_GameManager.Instance.Ball.Owner)
 								{
-									Flag = false;
+									closest = false;
 									break;
 								}
 								if (s != p)
 								{
 									if (Vector3.Distance(s.WorldPosition, HB_GameManager.Instance.Ball.WorldPosition) < Vector3.Distance(p.WorldPosition, HB_GameManager.Instance.Ball.WorldPosition))
 									{
-										Flag = false;
+										closest = false;
 									}
 								}
 							}
-							bool difFlag = true;
+							bool guard = true;
 							foreach (HB_Player ally in p.TeamMates)
 							{
 								if (ally != p)
 								{
 									if (Vector3.Distance(ally.WorldPosition, p.HomeGoal.WorldPosition) < Vector3.Distance(p.WorldPosition, p.HomeGoal.WorldPosition))
 									{
-										difFlag = false;
+										guard = false;
 									}
 								}
 							}
-							if (Flag)
+							if (closest)
 							{
 								p.Direction = HB_GameManager.Instance.Ball.Owner.WorldPosition;
 								HB_HiveMind.Instance.Distance = Vector3.Distance(p.WorldPosition,HB_GameManager.Instance.Ball.Owner.WorldPosition);
@@ -409,7 +409,7 @@ namespace Belvavio.Hammerball
 									p.FSM.ChangeState(HB_State_Move.Instance);
 								}
 							}
-							else if (difFlag)
+							else if (guard)
 							{
 								// The goal-nearest player defends a region while the carrier is
 								// over 15 units from goal, marks the carrier inside 10, and
@@ -471,7 +471,7 @@ namespace Belvavio.Hammerball
 								}
 								
 							}
-							else if (!Flag && !difFlag)
+							else if (!closest && !guard)
 							{
 								if (RegionCheckLimiter > RegionCheckTime)
 								{

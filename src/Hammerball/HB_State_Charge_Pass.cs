@@ -76,8 +76,8 @@ namespace Belvavio.Hammerball
             // to the charge timer.
             if (player.SceneController is HB_PlayerController) //Here is a case where it is useful to cast as the derived class
             {
-                GamePadThumbSticks gps = (player.SceneController as HB_PlayerController).Gps.ThumbSticks;
-                Vector2 leftThumbStick = gps.Left;
+                GamePadThumbSticks thumbSticks = (player.SceneController as HB_PlayerController).Gps.ThumbSticks;
+                Vector2 leftThumbStick = thumbSticks.Left;
 
                 // A squared length of 0.25 is a stick deflection of 0.5; below it the player
                 // stands still while charging.

@@ -401,7 +401,7 @@ namespace Belvavio.Hammerball
 									{
 										if (target.TeamAssociation != player.TeamAssociation)
 										{
-											if (Vector3.Distance(player.WorldPosition, target.WorldPosition) < 2f + (float)((float)player.ActionRandomizer.NextDouble() * 2f - 1) * .5f
+											if (Vector3.Distance(player.WorldPosition, target.WorldPosition) < 2f + ((float)player.ActionRandomizer.NextDouble() * 2f - 1) * .5f
 												&& player.ActionRandomizer.Next(20) < 1
 												&& Vector3.Distance(player.WorldPosition, target.WorldPosition) > .5f)
 											{

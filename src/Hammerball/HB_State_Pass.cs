@@ -58,8 +58,8 @@ namespace Belvavio.Hammerball
 		// Happens when the player leaves the Pass state
 		public override void Deactivate(HB_Player player)
 		{
-			(player as HB_Player).PassModifier = Vector2.Zero;
-			(player as HB_Player).PassModifier.Y = 0.1f;
+			player.PassModifier = Vector2.Zero;
+			player.PassModifier.Y = 0.1f;
 		}
 
 		// Happens each frame that the player remains in Pass state

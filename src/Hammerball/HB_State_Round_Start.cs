@@ -30,10 +30,9 @@ namespace Belvavio.Hammerball {
             if (player.Hidden) {
                 player.Show();
                 player.Hidden = false;
-                var cs = player.GetChildren();
                 // Children of a formerly hidden player are shown again, except the ball, which the
                 // game manager owns.
-                foreach (SceneObject c in cs) {
+                foreach (SceneObject c in player.GetChildren()) {
                     if ((object)c != (object)HB_GameManager.Instance.Ball) {
                         // Hide is followed by Show, so the bandana also ends up visible.
                         if (c is HB_Bandana) {

@@ -58,11 +58,11 @@ namespace Belvavio.Hammerball
 			/// One dictionary per equipment type, indexed by the integer value of HB_Item.EqType;
 			/// exactly four are always created, so an EqType above 3 is out of range.
 			/// </summary>
-			private List<Dictionary<string, ColorScheme>> items = new List<Dictionary<string, ColorScheme>>(4);
+			private List<Dictionary<string, ColorScheme>> items = new List<Dictionary<string, ColorScheme>>((int)HB_Item.EqType.COUNT);
 
 			public ColorSet()
 			{
-				for (int i = 0; i < 4; i++)
+				for (int i = 0; i < (int)HB_Item.EqType.COUNT; i++)
 				{
 					items.Add(new Dictionary<string, ColorScheme>());
 				}
@@ -76,7 +76,7 @@ namespace Belvavio.Hammerball
 				body = new ColorScheme();
 				body.DeSerialise(br);
 
-				for (int i = 0; i < 4; i++)
+				for (int i = 0; i < (int)HB_Item.EqType.COUNT; i++)
 				{
 					int numSchemes = br.ReadInt32();
 					for (int j = 0; j < numSchemes; j++)
@@ -92,7 +92,7 @@ namespace Belvavio.Hammerball
 			public void Serialise(BinaryWriter bw)
 			{
 				body.Serialise(bw);
-				for (int i = 0; i < 4; i++)
+				for (int i = 0; i < (int)HB_Item.EqType.COUNT; i++)
 				{
 					bw.Write(items[i].Count);
 					foreach (KeyValuePair<string, ColorScheme> kvp in items[i])

@@ -87,16 +87,9 @@ namespace Belvavio.Engine.Util
         public static void Read(BinaryReader br, ref Matrix result)
         {
             byte[] buffer = new byte[64];
-            // Reads until 64 bytes arrive or the stream ends; on a short stream the unread bytes
-            // stay zero and the matching elements read as 0.
-            int read = 0;
-            while (read < 64)
-            {
-                int n = br.Read(buffer, read, 64 - read);
-                if (n == 0)
-                    break;
-                read += n;
-            }
+            // ReadBytes reads until 64 bytes arrive or the stream ends; on a short stream the unread
+            // bytes stay zero and the matching elements read as 0.
+            br.ReadBytes(64).CopyTo(buffer, 0);
 
             // BitConverter uses the machine's byte order, so each big-endian float is reversed
             // into tmp before conversion. That gives little-endian hosts the right value.
@@ -213,14 +206,7 @@ namespace Belvavio.Engine.Util
 
             byte[] buffer = new byte[64];
             // As in the ref overload, a stream that ends early leaves zeros instead of throwing.
-            int read = 0;
-            while (read < 64)
-            {
-                int n = br.Read(buffer, read, 64 - read);
-                if (n == 0)
-                    break;
-                read += n;
-            }
+            br.ReadBytes(64).CopyTo(buffer, 0);
 
             byte[] tmp = new byte[4];
             int i = 0;

@@ -31,14 +31,10 @@ namespace Belvavio.Engine.Util
         {
             // Keeps reading until all 16 bytes have arrived. The loop below runs four times but
             // gives the same result each time.
-            int read = 0;
-            while (read < 16)
-            {
-                int n = br.Read(buffer, read, 16 - read);
-                if (n == 0)
-                    throw new EndOfStreamException();
-                read += n;
-            }
+            byte[] bytes = br.ReadBytes(16);
+            if (bytes.Length < 16)
+                throw new EndOfStreamException();
+            bytes.CopyTo(buffer, 0);
             for (int i = 0; i < 4; i++)
             {
                 f[0] = buffer[3];

@@ -1,13 +1,16 @@
 // Tests for the engine classes: stored floats, the worker thread, timers, oriented
-// boxes, network events read back from a packet and a scene object updating its children.
+// boxes, network events read back from a packet, splines saved and read back, a panel's derived
+// position and a scene object updating its children.
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
 using Belvavio.Engine.Collision;
 using Belvavio.Engine.Core;
 using Belvavio.Engine.Graphics;
+using Belvavio.Engine.Gui;
 using Belvavio.Engine.Net;
 using Belvavio.Engine.Util;
 using Xunit;
@@ -99,6 +102,48 @@ namespace Tests
             Assert.Equal("ball.bin", copy.ModelName);
             Assert.Equal("Arena", copy.ParentName);
             Assert.Equal("Ball1", copy.InstanceName);
+
+            // A listener id past one byte arrives whole; the index event reads exactly what it wrote.
+            writer = new PacketWriter();
+            new CreateEntityEvent(300, "ball.bin", "Ball1").Serialise(writer);
+            Assert.Equal(300, EventFactory.Construct(ReaderOver(writer)).Target);
+
+            writer = new PacketWriter();
+            new AssignEntityIndexEvent(1, "Ball1", 7).Serialise(writer);
+            PacketReader reader = ReaderOver(writer);
+            Assert.IsType<AssignEntityIndexEvent>(EventFactory.Construct(reader));
+            Assert.Equal(reader.Length, reader.Position);
+        }
+
+        [Fact]
+        public void AnEmitterOrControllerWithoutItsOptionalSplineIsSavedAndReadBack()
+        {
+            Assembly engine = typeof(ParticleEmitter).Assembly;
+            MemoryStream stream = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(stream);
+            ((ParticleEmitter)Activator.CreateInstance(engine.GetType("Belvavio.Engine.Graphics.SplineEmitter"))).DoSerialise(writer);
+            SplineController controller = (SplineController)Activator.CreateInstance(engine.GetType("Belvavio.Engine.Core.SplineVelocityController"));
+            Spline path = new Spline();
+            path.AddPoint(Vector3.Zero);
+            path.AddPoint(Vector3.UnitX);
+            path.BuildTangents();
+            path.BuildArcLengthTable(10);
+            controller.Path = path;
+            controller.Serialise(writer);
+
+            stream.Position = 0;
+            BinaryReader reader = new BinaryReader(stream);
+            Assert.Equal("SplineEmitter", ParticleEmitter.DoDeSerialise(reader).ToString());
+            Assert.Equal("SplineVelocityController", SceneObjectController.DeSerialise(reader).ToString());
+            Assert.Equal(stream.Length, stream.Position);
+        }
+
+        [Fact]
+        public void AChildPanelsDerivedPositionAddsItsOwnToItsParents()
+        {
+            GuiPanel child = new GuiPanel("child", new GuiPanel("root"));
+            child.Position = new Vector2(0.25f, 0.5f);
+            Assert.Equal(new Vector2(0.25f, 0.5f), child.DerivedPosition);
         }
 
         [Fact]

@@ -119,8 +119,8 @@ namespace Belvavio.Engine.Core
             header.Reliability = SendDataOptions.None;
             header.Sender = null;
             header.Type = reader.ReadInt32();
-            // Target travels as one byte, so only values 0 to 255 survive the round trip.
-            header.Target = reader.ReadByte();
+            // Target travels as two bytes, as EventHeader.Serialise writes it.
+            header.Target = reader.ReadUInt16();
             // Both times are packed as half floats, which keeps about three significant digits;
             // large times lose precision.
             HalfSingle conv = new HalfSingle();

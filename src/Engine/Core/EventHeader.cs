@@ -54,9 +54,8 @@ namespace Belvavio.Engine.Core {
 
         public void Serialise(PacketWriter writer) {
             writer.Write(this.Type);
-            // Only the low byte is sent, so targets above 255 are truncated in transit despite the
-            // 0 to 65535 check.
-            writer.Write((Byte)this.Target);
+            // Sent as two bytes, the whole 0 to 65535 range the check allows.
+            writer.Write((UInt16)this.Target);
 
             // Times are sent as 16-bit half floats, losing precision on larger values.
             HalfSingle packedFloat = new HalfSingle(this.TimeOfCreation);

@@ -107,7 +107,12 @@ namespace Belvavio.Engine.Core
 		public override void DoSerialise(BinaryWriter bw)
 		{
 			path.Serialise(bw);
-			velocitySpline.Serialise(bw);
+			// The velocity spline may be unset (Update then keeps the plain velocity).
+			bw.Write(velocitySpline != null);
+			if (velocitySpline != null)
+			{
+				velocitySpline.Serialise(bw);
+			}
 			bw.Write(velocity);
 			bw.Write(faceSpline);
 			bw.Write(rotateVelocity);
@@ -117,7 +122,10 @@ namespace Belvavio.Engine.Core
 		{
 			// Any path type written by DoSerialise can be read back here.
 			path = Spline.DeSerialise(br);
-			velocitySpline = Spline.DeSerialise(br);
+			if (br.ReadBoolean())
+			{
+				velocitySpline = Spline.DeSerialise(br);
+			}
 			velocity = br.ReadSingle();
 			faceSpline = br.ReadBoolean();
 			rotateVelocity = br.ReadSingle();

@@ -86,7 +86,10 @@ namespace Belvavio.Engine.Graphics {
 		protected override void Serialise(System.IO.BinaryWriter bw)
 		{
 			bw.Write(angle);
-			spline.Serialise(bw);
+			// The spline may be unset (GenerateParticle then emits from the emitter itself).
+			bw.Write(spline != null);
+			if(spline != null)
+				spline.Serialise(bw);
 		}
 
 
@@ -97,7 +100,8 @@ namespace Belvavio.Engine.Graphics {
 		protected override void DeSerialise(System.IO.BinaryReader br)
 		{
 			angle = br.ReadSingle();
-			spline = Spline.DeSerialise(br);
+			if(br.ReadBoolean())
+				spline = Spline.DeSerialise(br);
 		}
 
 

@@ -185,9 +185,9 @@ namespace Belvavio.Engine.Gui {
                 if (parent == null) {
                     return position;
                 } else {
-                    // Multiplies component-wise up the whole parent chain, so the cost grows with
-                    // depth on every call.
-                    return position * parent.DerivedPosition;
+                    // Adds up the whole parent chain, as rotation and origin do, so the cost grows
+                    // with depth on every call.
+                    return position + parent.DerivedPosition;
                 }
             }
         }

@@ -22,10 +22,7 @@ namespace Belvavio.Engine.Net {
 
 		}
         public override void DeSerialise(PacketReader reader) {
-			// Skips a boolean that is assumed to lead the header; DeSerialise must stay in step
-			// with what header.Serialise writes.
-			reader.ReadBoolean();
-
+			// The header has been read already (EventFactory); the event's own data follows.
 			entityIndex = reader.ReadInt32();
 			instanceName = reader.ReadString();
 

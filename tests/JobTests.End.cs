@@ -104,6 +104,20 @@ namespace Tests
             game.Input("wait 90", "1 Back");
             Assert.True(game.TickUntil(() => game.ScreenName == "MainMenuScreen", 300));
             Assert.False(HB_Rules.Instance.Rematch);
+
+            // A pad connected since the last match takes a side at the next visit.
+            try
+            {
+                game.Input("2 stick 0 0");
+                Assert.True(game.Shows("Game setup", 300, "wait 30", "1 A"));
+                Assert.True(game.Shows("Choose sides", 300, "wait 60", "1 A"));
+                Assert.True(game.Shows("Blue | Player Two | Red", 120, "wait 60", "2 DPadRight"));
+            }
+            finally
+            {
+                InputScript.Reset();
+                game.BackToTitle();
+            }
         }
 
         [Fact]

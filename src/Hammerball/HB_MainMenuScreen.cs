@@ -349,7 +349,8 @@ namespace Belvavio.Hammerball
         /// <summary>
         /// Fills the team-select name labels for pads one to four. A signed-in pad shows its
         /// trimmed gamertag, and an unsigned connected pad shows "Player One" and so on. A
-        /// disconnected pad has its slot hidden in all three columns, so it cannot be assigned.
+        /// disconnected pad has its slot hidden in all three columns, so it cannot be assigned; once
+        /// connected again, it is back among the unassigned.
         /// </summary>
         private void PlayerNames()
         {            
@@ -411,6 +412,10 @@ namespace Belvavio.Hammerball
                     }
                 }
 
+                // A slot hidden while its pad was disconnected comes back unassigned.
+                if (Application.GetGamePadState(PlayerIndex.One).IsConnected && !sides.GetChild("blue").GetChild("PLAYER_ONE").Enabled && !sides.GetChild("red").GetChild("PLAYER_ONE").Enabled)
+                    sides.GetChild("unassigned").GetChild("PLAYER_ONE").Enabled = true;
+
             //player 2 (Gamepad only)
                 gamer = Gamer.SignedInGamers[PlayerIndex.Two];
 
@@ -466,6 +471,9 @@ namespace Belvavio.Hammerball
                     }
                 }
 
+                if (Application.GetGamePadState(PlayerIndex.Two).IsConnected && !sides.GetChild("blue").GetChild("PLAYER_TWO").Enabled && !sides.GetChild("red").GetChild("PLAYER_TWO").Enabled)
+                    sides.GetChild("unassigned").GetChild("PLAYER_TWO").Enabled = true;
+
             //Player 3 (Gamepad only)
                 gamer = Gamer.SignedInGamers[PlayerIndex.Three];
 
@@ -518,6 +526,9 @@ namespace Belvavio.Hammerball
                         sides.GetChild("red").GetChild("PLAYER_THREE").Enabled = false;
                     }
                 }
+
+                if (Application.GetGamePadState(PlayerIndex.Three).IsConnected && !sides.GetChild("blue").GetChild("PLAYER_THREE").Enabled && !sides.GetChild("red").GetChild("PLAYER_THREE").Enabled)
+                    sides.GetChild("unassigned").GetChild("PLAYER_THREE").Enabled = true;
 
             //Player 4 (Gamepad only)
                 gamer = Gamer.SignedInGamers[PlayerIndex.Four];
@@ -573,6 +584,9 @@ namespace Belvavio.Hammerball
                         sides.GetChild("red").GetChild("PLAYER_FOUR").Enabled = false;
                     }
                 }
+
+                if (Application.GetGamePadState(PlayerIndex.Four).IsConnected && !sides.GetChild("blue").GetChild("PLAYER_FOUR").Enabled && !sides.GetChild("red").GetChild("PLAYER_FOUR").Enabled)
+                    sides.GetChild("unassigned").GetChild("PLAYER_FOUR").Enabled = true;
 
             //If only player one is available, put that player on the red team
 

@@ -147,6 +147,17 @@ namespace Tests
         }
 
         [Fact]
+        public void APanelGivenAParentWithASameNamedChildJoinsRenamedBesideIt()
+        {
+            GuiPanel root = new GuiPanel("root");
+            GuiPanel first = new GuiPanel("Button", root);
+            GuiPanel second = new GuiPanel("Button");
+            second.Parent = root;
+            Assert.Same(first, root.GetChild("Button"));
+            Assert.Same(second, root.GetChild("Button0"));
+        }
+
+        [Fact]
         public void AChildLeavingItsParentInItsUpdateDoesNotSkipTheNextChild()
         {
             Node root = new Node(null);

@@ -86,7 +86,7 @@ namespace Belvavio.Engine.Graphics {
 		protected override void Serialise(System.IO.BinaryWriter bw)
 		{
 			bw.Write(angle);
-			// The spline may be unset (GenerateParticle then emits from the emitter itself).
+			// The spline may be unset; GenerateParticle then leaves the particle to the base emitter.
 			bw.Write(spline != null);
 			if(spline != null)
 				spline.Serialise(bw);

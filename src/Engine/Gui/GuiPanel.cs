@@ -275,12 +275,11 @@ namespace Belvavio.Engine.Gui {
                 return parent;
             }
             set {
-                // AddChild sets parent again and may rename this panel if a sibling already uses
-                // the name.
+                // AddChild sets parent and may rename this panel if a sibling already uses the
+                // name.
                 if (parent == null) {
-                    parent = value;
                     if (value != null) {
-                        parent.AddChild(this, false);
+                        value.AddChild(this, false);
                     }
                 } else {
                     // The panel must leave the old parent's dictionary under its current name
@@ -288,9 +287,9 @@ namespace Belvavio.Engine.Gui {
                     lock (parent.children) {
                         parent.children.Remove(name);
                     }
-                    parent = value;
+                    parent = null;
                     if (value != null) {
-                        parent.AddChild(this, false);
+                        value.AddChild(this, false);
                     }
                 }
             }

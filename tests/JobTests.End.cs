@@ -105,13 +105,25 @@ namespace Tests
             Assert.True(game.TickUntil(() => game.ScreenName == "MainMenuScreen", 300));
             Assert.False(HB_Rules.Instance.Rematch);
 
-            // A pad connected since the last match takes a side at the next visit.
+            // A pad connected since the last match takes a side at the next visit; pad 1, sitting
+            // that match out, is still unassigned at the one after.
             try
             {
                 game.Input("2 stick 0 0");
                 Assert.True(game.Shows("Game setup", 300, "wait 30", "1 A"));
                 Assert.True(game.Shows("Choose sides", 300, "wait 60", "1 A"));
                 Assert.True(game.Shows("Blue | Player Two | Red", 120, "wait 60", "2 DPadRight"));
+                Assert.True(game.Shows("Unassigned | Player One | Blue", 120, "wait 5", "1 DPadRight"));
+                Assert.True(game.Shows("Choose outfits", 300, "wait 30", "1 A"));
+                Assert.True(game.Shows("Match loading", 600, "wait 60", "1 A"));
+                Assert.True(game.Shows("Press Start", 600));
+                game.Input("1 Start");
+                Assert.True(game.TickUntil(() => game.ScreenName == "GamePlayScreen", 600));
+                game.Input("wait 60", "2 Start", "wait 30", "2 DPadDown", "wait 10", "2 DPadDown", "wait 10", "2 A");
+                Assert.True(game.TickUntil(() => game.ScreenName == "StatisticsScreen", 300));
+                game.ToMainMenu();
+                Assert.True(game.Shows("Game setup", 300, "wait 30", "1 A"));
+                Assert.True(game.Shows("Unassigned | Player One | Blue | Player Two | Red", 300, "wait 60", "1 A"));
             }
             finally
             {

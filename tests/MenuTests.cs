@@ -119,6 +119,16 @@ namespace Tests
                 game.Ticks(32);
                 Assert.InRange(Volume("Default"), 0.1f, 0.5f);
                 Assert.Equal(Volume("Default"), Volume("Crowd"));
+
+                // The level outlasts a return to the title; Start there brings the music back.
+                float level = Volume("Default");
+                game.BackToTitle();
+                Assert.True(game.Shows("[Play]", 300, "wait 30", "1 Start"));
+                Assert.Equal(level, Volume("Default"));
+                Assert.Equal(1f, Volume("Music"));
+                Assert.True(game.Shows("How to play", 120, "wait 30", "1 DPadDown", "wait 5", "1 A"));
+                game.OptionsAt("Settings");
+                Assert.True(game.Shows("[Volume", 120, "wait 60", "1 A"));
                 game.Input("1 stick 1 0", "wait 200", "1 stick 0 0");
                 game.Ticks(202);
                 Assert.Equal(1f, Volume("Default"));

@@ -591,9 +591,9 @@ namespace Belvavio.Hammerball
             //If only player one is available, put that player on the red team
 
             if (sides.GetChild("unassigned").GetChild("PLAYER_ONE").Enabled == true &&
-                sides.GetChild("unassigned").GetChild("PLAYER_TWO").Enabled == false &&
-                sides.GetChild("unassigned").GetChild("PLAYER_THREE").Enabled == false &&
-                sides.GetChild("unassigned").GetChild("PLAYER_FOUR").Enabled == false)
+                Application.GetGamePadState(PlayerIndex.Two).IsConnected == false &&
+                Application.GetGamePadState(PlayerIndex.Three).IsConnected == false &&
+                Application.GetGamePadState(PlayerIndex.Four).IsConnected == false)
             {
                 sides.GetChild("unassigned").GetChild("PLAYER_ONE").Enabled = false;
                 sides.GetChild("red").GetChild("PLAYER_ONE").Enabled = true;
@@ -1403,8 +1403,8 @@ namespace Belvavio.Hammerball
                 }
             }
 
-            // On the press-start screen all audio is muted on every frame. Volumes return to 1
-            // only once Start is pressed.
+            // On the press-start screen all audio is muted on every frame. Volumes return only
+            // once Start is pressed: music to 1, crowd and effects to the settings' bar.
             if (ActivePanel == start)
             {
                 HB_AudioManager.SetCrowdVolume(0);
@@ -1448,9 +1448,10 @@ namespace Belvavio.Hammerball
                     mainController.RebuildIndexer();
                     MainGui.Root.GetChild("menu").GetChild("play").OnFocus();
 
-                    HB_AudioManager.SetCrowdVolume(1);
+                    float volume = ((float)maxMusicVolume * (float)volumeSprite.ImageWidth) / (float)volumeSpriteWidth;
+                    HB_AudioManager.SetCrowdVolume(volume);
                     HB_AudioManager.SetMusicVolume(1);
-                    HB_AudioManager.SetEffectVolume(1);
+                    HB_AudioManager.SetEffectVolume(volume);
                 }
             }
 

@@ -114,11 +114,7 @@ namespace Tests
                 Assert.True(game.Shows("Choose sides", 300, "wait 60", "1 A"));
                 Assert.True(game.Shows("Blue | Player Two | Red", 120, "wait 60", "2 DPadRight"));
                 Assert.True(game.Shows("Unassigned | Player One | Blue", 120, "wait 5", "1 DPadRight"));
-                Assert.True(game.Shows("Choose outfits", 300, "wait 30", "1 A"));
-                Assert.True(game.Shows("Match loading", 600, "wait 60", "1 A"));
-                Assert.True(game.Shows("Press Start", 600));
-                game.Input("1 Start");
-                Assert.True(game.TickUntil(() => game.ScreenName == "GamePlayScreen", 600));
+                EndFromSidesToMatch();
                 game.Input("wait 60", "2 Start", "wait 30", "2 DPadDown", "wait 10", "2 DPadDown", "wait 10", "2 A");
                 Assert.True(game.TickUntil(() => game.ScreenName == "StatisticsScreen", 300));
                 game.ToMainMenu();
@@ -191,6 +187,12 @@ namespace Tests
             Assert.True(game.TickUntil(() => !game.Screen.Contains("Choose sides"), 300));
             Assert.True(game.Shows("Choose sides", 300, "wait 60", "1 A"));
             game.Input(sides);
+            EndFromSidesToMatch();
+        }
+
+        // From the sides, as they stand, through the outfits and the pre-match screen to the match.
+        private void EndFromSidesToMatch()
+        {
             Assert.True(game.Shows("Choose outfits", 300, "wait 60", "1 A"));
             Assert.True(game.Shows("Match loading", 600, "wait 60", "1 A"));
             Assert.True(game.Shows("Press Start", 600));

@@ -75,6 +75,14 @@ namespace Belvavio.Hammerball
 
         private int volumeSpriteWidth;
 
+        /// <summary>
+        /// The crowd and effect volume that the settings' bar shows.
+        /// </summary>
+        private float BarVolume
+        {
+            get { return ((float)maxMusicVolume * (float)volumeSprite.ImageWidth) / (float)volumeSpriteWidth; }
+        }
+
         private float previousInputDirectionOne;
         private float previousInputDirectionTwo;
         private float previousInputDirectionThree;
@@ -854,7 +862,7 @@ namespace Belvavio.Hammerball
                         // Volume is the fraction of the bar shown, times maxMusicVolume. A
                         // 100-pixel bar out of 200 gives 0.5. Only crowd and effect volume follow
                         // the bar; music does not.
-                        float newVolume = ((float)maxMusicVolume * (float)volumeSprite.ImageWidth) / (float)volumeSpriteWidth;
+                        float newVolume = BarVolume;
                         HB_AudioManager.SetCrowdVolume(newVolume);
                         HB_AudioManager.SetEffectVolume(newVolume);
                     }
@@ -1448,10 +1456,9 @@ namespace Belvavio.Hammerball
                     mainController.RebuildIndexer();
                     MainGui.Root.GetChild("menu").GetChild("play").OnFocus();
 
-                    float volume = ((float)maxMusicVolume * (float)volumeSprite.ImageWidth) / (float)volumeSpriteWidth;
-                    HB_AudioManager.SetCrowdVolume(volume);
+                    HB_AudioManager.SetCrowdVolume(BarVolume);
                     HB_AudioManager.SetMusicVolume(1);
-                    HB_AudioManager.SetEffectVolume(volume);
+                    HB_AudioManager.SetEffectVolume(BarVolume);
                 }
             }
 
